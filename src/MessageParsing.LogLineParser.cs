@@ -15,7 +15,7 @@ namespace MessageParsing
             int position = 0;
             while (position < text.Length)
             {
-                if (position + 3 <= text.Length && text[position] == '<' && text[position + 1] == '!' && text[position + 2] == '<' && text[position + 3] == '!')
+                if (position + 3 < text.Length && text[position] == '<' && text[position + 1] == '!' && text[position + 2] == '<' && text[position + 3] == '!')
                 {
                     int end = text.IndexOf(TextCodec.DecodeBase64Unicode("IQA+ACEAPgA="), position);
                     int firstSpace = text.IndexOf(' ', position + 1 + 3);

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Engine;
 using Engine.MathEx;
-using Engine.UISystem;
 using Engine.EntitySystem;
 using Engine.MapSystem;
 using Engine.PhysicsSystem;
@@ -104,7 +103,7 @@ namespace App.MapDecorating
 				DecorativeObjectsChange action = new DecorativeObjectsChange( newItems );
 				UndoSystem.Instance.CommitAction( action );
 
-				EditorHost.GetInstance().InvalidateMapModifiedLightingUndoneIgnored( true );
+				EditorHost.Instance().InvalidateMapModifiedLightingUndoneIgnored( true );
 			}
 		}
 
@@ -152,7 +151,7 @@ namespace App.MapDecorating
 					DecorativeObjectsChange action = new DecorativeObjectsChange( newItems );
 					UndoSystem.Instance.CommitAction( action );
 
-					EditorHost.GetInstance().InvalidateMapModifiedLightingUndoneIgnored( true );
+					EditorHost.Instance().InvalidateMapModifiedLightingUndoneIgnored( true );
 				}
 			}
 		}
@@ -236,7 +235,7 @@ namespace App.MapDecorating
 			PlacementUndoAction action = new PlacementUndoAction( changes, false );
 			UndoSystem.Instance.CommitAction( action );
 
-			EditorHost.GetInstance().InvalidateMapModifiedLightingUndoneIgnored( true );
+			EditorHost.Instance().InvalidateMapModifiedLightingUndoneIgnored( true );
 		}
 
 	}

@@ -3,7 +3,6 @@ using System.Windows.Forms;
 using System.Collections.Generic;
 using Engine;
 using Engine.EntitySystem;
-using Engine.EntitySystem.Components;
 
 namespace TypeSelection
 {

@@ -4,9 +4,7 @@ using Engine;
 using Engine.EntitySystem;
 using Engine.MapSystem;
 using Engine.Renderer;
-using Engine.UISystem;
 using Engine.Utils;
-using Engine.SoundSystem;
 
 namespace EditorControls
 {

@@ -4,7 +4,6 @@ using System.Drawing;
 using Engine;
 using Engine.EntitySystem;
 using Engine.MapSystem;
-using Engine.SoundSystem;
 
 namespace EditorGizmoMenus
 {

@@ -1,0 +1,91 @@
+using System;
+using System.Linq;
+using System.Windows.Forms;
+using Engine.EntitySystem;
+using LogicClassDialogs;
+using MainWindowNamespace;
+using MapEditing;
+using Xunit;
+
+namespace MapEditor.Tests
+{
+	[Collection( "Editor" )]
+	public class LogicClassTests
+	{
+		static void Fill( LogicClassDialog dialog, string name, int classType, string entityClass )
+		{
+			Editor.Field<TextBox>( dialog, "textBoxName" ).Text = name;
+			Editor.Field<ComboBox>( dialog, "comboBoxClassType" ).SelectedIndex = classType;
+			Editor.Field<ComboBox>( dialog, "comboBoxEntityClassType" ).SelectedItem = entityClass;
+		}
+
+		static LogicClass Create( string name, int classType, string entityClass )
+		{
+			using( LogicClassDialog dialog = new LogicClassDialog( LogicSystemManager.Instance.MapClassManager ) )
+			{
+				Fill( dialog, name, classType, entityClass );
+				return MapEditorController.Instance().CreateLogicClass( dialog.GetSelectedClassType(), dialog.GetClassName(), dialog.GetSelectedEntityType() );
+			}
+		}
+
+		[Fact]
+		public void NewClassCreatesAStaticOrAnEntityClassNamedAsTyped()
+		{
+			using( EditorHost host = Editor.Start() )
+			{
+				LogicEntityClass mover = Assert.IsType<LogicEntityClass>( Create( "Mover", 1, "MapObject" ) );
+				Assert.Equal( "Mover", mover.ClassName );
+				Assert.Equal( "MapObject", mover.EntityClassName );
+				Assert.NotNull( host.EntitiesView().GetNode( mover ) );
+
+				LogicClass rules = Create( "Rules", 0, null );
+				Assert.Equal( typeof( LogicClass ), rules.GetType() );
+				Assert.Contains( rules, LogicSystemManager.Instance.MapClassManager.Classes );
+
+				Engine.Utils.UndoSystem.Instance.Undo();
+				Assert.True( rules.IsEditorExcludedFromWorld() );
+			}
+		}
+
+		[Fact]
+		public void EntityClassListLeavesOutClassesNotBrowsableByTheLogicSystem()
+		{
+			using( EditorHost host = Editor.Start() )
+			using( LogicClassDialog dialog = new LogicClassDialog( LogicSystemManager.Instance.MapClassManager ) )
+			{
+				object[] items = Editor.Field<ComboBox>( dialog, "comboBoxEntityClassType" ).Items.Cast<object>().ToArray();
+				Assert.Contains( "MapObject", items );
+				Assert.DoesNotContain( "LogicCommentAction", items );
+				Assert.DoesNotContain( "Map", items );
+			}
+		}
+
+		[Theory]
+		[InlineData( "1abc", 0, null )]
+		[InlineData( "Game", 0, null )]
+		[InlineData( "Mover", 1, null )]
+		public void OkIsRefusedForABadNameADuplicateOrAMissingEntityClass( string name, int classType, string entityClass )
+		{
+			using( EditorHost host = Editor.Start() )
+			using( LogicClassDialog dialog = new LogicClassDialog( LogicSystemManager.Instance.MapClassManager ) )
+			{
+				bool stayedOpen = false;
+				DialogResult result = DialogResult.None;
+				Editor.Modal( delegate { result = dialog.ShowDialog(); },
+					delegate( Form form )
+					{
+						Fill( dialog, name, classType, entityClass );
+						Editor.Field<Button>( dialog, "buttonOK" ).PerformClick();
+					},
+					delegate( Form message ) { message.Close(); },
+					delegate( Form form )
+					{
+						stayedOpen = form == dialog;
+						form.DialogResult = DialogResult.Cancel;
+					} );
+				Assert.True( stayedOpen );
+				Assert.Equal( DialogResult.Cancel, result );
+			}
+		}
+	}
+}
