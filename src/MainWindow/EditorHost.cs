@@ -353,8 +353,10 @@ namespace MainWindowNamespace
 		{
 			using( EntityPicker.EntityPickerForm form = new EntityPicker.EntityPickerForm( context.Instance as Entity, context.PropertyDescriptor.PropertyType, true, value as Entity ) )
 			{
+				Entity chosen = null;
+				form.FormClosing += delegate { chosen = form.GetSelectedEntity(); };
 				if( form.ShowDialog() == DialogResult.OK )
-					return form.GetSelectedEntity();
+					return chosen;
 			}
 			return value;
 		}

@@ -110,7 +110,7 @@ namespace MainWindowNamespace
 
 		float Brightness( float height )
 		{
-			return .3f + .7f * Math.Max( 0, Math.Min( 1, ( height - terrain.Position.Z ) / terrain.VerticalSize ) );
+			return .2f + .8f * Math.Max( 0, Math.Min( 1, ( height - terrain.Position.Z ) / terrain.VerticalSize ) );
 		}
 
 		//heights as grey levels, tinted by the painted layers (not the base layer)
@@ -129,7 +129,7 @@ namespace MainWindowNamespace
 					{
 						float m = terrain.Layers[ n ].GetMaskValue( index );
 						ColorValue tint = terrain.Layers[ n ].Color;
-						float k = .4f + .6f * grey;
+						float k = .5f + .5f * grey;
 						c = new ColorValue( c.Red + ( tint.Red * k - c.Red ) * m, c.Green + ( tint.Green * k - c.Green ) * m, c.Blue + ( tint.Blue * k - c.Blue ) * m );
 					}
 					bitmap.SetPixel( x, size - 1 - y, ToColor( c ) );

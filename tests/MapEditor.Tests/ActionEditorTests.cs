@@ -41,7 +41,7 @@ namespace MapEditor.Tests
 
 		static void AddAction( EditorHost host, LogicMethod method, params Action<Form>[] answers )
 		{
-			host.EntitiesView().SelectedNode = host.EntitiesView().GetNode( method );
+			MapEditing.MapEditorController.Instance().SelectEntity( method, true, false );
 			ToolStripMenuItem logic = host.MainMenuStrip.Items.Cast<ToolStripMenuItem>().First( i => i.Text == "Logic" );
 			Editor.Modal( logic.DropDownItems.Cast<ToolStripItem>().First( i => i.Text == "Add Action" ).PerformClick, answers );
 		}

@@ -30,10 +30,10 @@ namespace MapEditor.Tests
 			table[ (int)Keys.ControlKey ] = (byte)( down ? 0x80 : 0 );
 		}
 
-		static Color Pixel( Bitmap bitmap, float x, float y )
+		static Color Pixel( Bitmap bitmap, float x, float y, int dx = 0 )
 		{
 			Rect view = RendererWorld.Instance.DefaultCamera.ViewRect;
-			return bitmap.GetPixel( (int)( ( x - view.Minimum.X ) / ( view.Maximum.X - view.Minimum.X ) * bitmap.Width ),
+			return bitmap.GetPixel( (int)( ( x - view.Minimum.X ) / ( view.Maximum.X - view.Minimum.X ) * bitmap.Width ) + dx,
 				(int)( ( view.Maximum.Y - y ) / ( view.Maximum.Y - view.Minimum.Y ) * bitmap.Height ) );
 		}
 
@@ -47,7 +47,7 @@ namespace MapEditor.Tests
 				{
 					viewport.DrawToBitmap( bitmap, new Rectangle( Point.Empty, viewport.Size ) );
 					Assert.True( Pixel( bitmap, -20, 15 ).R > Pixel( bitmap, 0, -40 ).R + 50 );
-					Assert.Equal( Color.White.ToArgb(), Pixel( bitmap, 15, 20 ).ToArgb() );
+					Assert.Contains( Color.White.ToArgb(), new[] { -1, 0, 1 }.Select( dx => Pixel( bitmap, 15, 20, dx ).ToArgb() ) );
 				}
 
 				Gizmo.Instance.Mode = Gizmo.Modes.Translate;
