@@ -5,14 +5,15 @@ using System.Windows.Forms;
 
 namespace EditorBase
 {
-	//Mono keeps no formatting set before the handle exists and draws no underline, so the parts are kept and drawn here
+	//Mono's RichTextBox drops colours set before its handle exists, draws no underline and misplaces the text after
+	//a bold font, so the parts are coloured once the handle exists and bold text and underlines are drawn over them
 	internal class RichTextBoxEx : RichTextBox
 	{
 		class Part
 		{
 			public int Start;
-			public int Length;
-			public FontStyle Style;
+			public string Text;
+			public bool Bold;
 			public string Link;
 		}
 
@@ -28,23 +29,22 @@ namespace EditorBase
 			}
 		}
 
-		public void AppendText( string text, FontStyle style, string link )
+		public void AppendPart( string text, bool bold, string link )
 		{
 			Part part = new Part();
 			part.Start = TextLength;
-			part.Length = text.Length;
-			part.Style = style;
+			part.Text = text;
+			part.Bold = bold;
 			part.Link = link;
 			parts.Add( part );
 			AppendText( text );
 			if( IsHandleCreated )
-				Format( part );
+				SetColor( part );
 		}
 
-		void Format( Part part )
+		void SetColor( Part part )
 		{
-			Select( part.Start, part.Length );
-			SelectionFont = new Font( Font, part.Style );
+			Select( part.Start, part.Text.Length );
 			SelectionColor = part.Link != null ? Color.Blue : ForeColor;
 			Select( TextLength, 0 );
 		}
@@ -53,7 +53,7 @@ namespace EditorBase
 		{
 			base.OnHandleCreated( e );
 			foreach( Part part in parts )
-				Format( part );
+				SetColor( part );
 		}
 
 		protected override void WndProc( ref Message m )
@@ -62,14 +62,15 @@ namespace EditorBase
 			if( m.Msg != 0x000F )
 				return;
 			using( Graphics graphics = CreateGraphics() )
+			using( Brush brush = new SolidBrush( ForeColor ) )
 			{
 				foreach( Part part in parts )
 				{
-					if( part.Link == null )
-						continue;
 					Point start = GetPositionFromCharIndex( part.Start );
-					Point end = GetPositionFromCharIndex( part.Start + part.Length );
-					if( start.Y == end.Y )
+					Point end = GetPositionFromCharIndex( part.Start + part.Text.Length );
+					if( part.Bold )
+						graphics.DrawString( part.Text, Font, brush, start.X + 1, start.Y, StringFormat.GenericTypographic );
+					if( part.Link != null && start.Y == end.Y )
 						graphics.DrawLine( Pens.Blue, start.X, start.Y + Font.Height - 1, end.X, start.Y + Font.Height - 1 );
 				}
 			}
@@ -81,7 +82,7 @@ namespace EditorBase
 			int index = GetCharIndexFromPosition( e.Location );
 			foreach( Part part in parts )
 			{
-				if( part.Link != null && index >= part.Start && index < part.Start + part.Length )
+				if( part.Link != null && index >= part.Start && index < part.Start + part.Text.Length )
 				{
 					OnLinkClicked( new LinkClickedEventArgs( part.Link ) );
 					return;

@@ -1,4 +1,3 @@
-using System.Drawing;
 using EditorBase;
 using MessageParsing;
 
@@ -11,11 +10,11 @@ namespace LogicMethodEditor
 			LogLineParser.Parse( linkedText, delegate( LogLineParser.LineKind kind, string text, string value )
 			{
 				if( kind == LogLineParser.LineKind.Text )
-					richTextBox.AppendText( text, FontStyle.Regular, null );
+					richTextBox.AppendPart( text, false, null );
 				else if( kind == LogLineParser.LineKind.Comment )
-					richTextBox.AppendText( text, FontStyle.Bold, null );
+					richTextBox.AppendPart( text, true, null );
 				else
-					richTextBox.AppendText( value, FontStyle.Underline, value + '#' + text );
+					richTextBox.AppendPart( value, false, value + '#' + text );
 			} );
 		}
 	}

@@ -168,7 +168,7 @@ namespace MainWindowNamespace
 				g.DrawRectangle( Pens.White, corner.X, corner.Y, mesh.Size.X * scale, mesh.Size.Y * scale );
 			}
 
-			//an item is filled with the grey of its own height, so that one off the ground stands out
+			//an item is filled with the grey of its own height, so that one off the ground stands out; the outline tells its mesh
 			foreach( DecorativeObjectType type in DecorativeObjectManager.Instance.Types )
 			{
 				DecorativeObjectManager.Instance._GetItems( type, Engine.MathEx.Bounds.Cleared, delegate( Vec3 position, ushort rotation, byte meshIndex )
@@ -177,7 +177,7 @@ namespace MainWindowNamespace
 					float grey = terrain != null ? Brightness( position.Z ) : .5f;
 					using( Brush brush = new SolidBrush( ToColor( new ColorValue( grey, grey, grey ) ) ) )
 						g.FillEllipse( brush, p.X - 4, p.Y - 4, 8, 8 );
-					g.DrawEllipse( Pens.Orange, p.X - 4, p.Y - 4, 8, 8 );
+					g.DrawEllipse( meshIndex == 0 ? Pens.Orange : Pens.Cyan, p.X - 4, p.Y - 4, 8, 8 );
 				} );
 			}
 
@@ -244,11 +244,6 @@ namespace MainWindowNamespace
 				GizmoModeMenu.BuildGizmoMenu( contextMenu );
 				contextMenu.Show( this, e.Location );
 			}
-		}
-
-		protected override bool IsInputKey( Keys keyData )
-		{
-			return true;
 		}
 
 		protected override void OnKeyDown( KeyEventArgs e )

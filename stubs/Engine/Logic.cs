@@ -247,7 +247,7 @@ namespace Engine.EntitySystem.LogicSystem
 		protected string GetDotPathText( bool clickable )
 		{
 			LogicAction dot = DotPathAction != null && !DotPathAction.IsSetDeleted ? DotPathAction : null;
-			if( dot == null && GetReturnType() == typeof( void ) )
+			if( dot == null && ( !clickable || GetReturnType() == typeof( void ) ) )
 				return "";
 			if( dot is LogicAssignPropertyAction || dot is LogicAssignVariableAction )
 				return " " + Link( "dot", dot.GetLinkedText( false ), clickable );
