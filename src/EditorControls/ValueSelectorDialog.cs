@@ -24,7 +24,7 @@ namespace EditorControls
 				form.Controls.Add( control );
 				form.Controls.Add( ok );
 				form.AcceptButton = ok;
-				if( form.ShowDialog() != DialogResult.OK )
+				if( form.ShowDialog( Form.ActiveForm ) != DialogResult.OK )
 					return false;
 				value = control.GetSelectedValue();
 				return true;

@@ -75,11 +75,6 @@ namespace MainWindowNamespace
 			return navigationStack;
 		}
 
-		public bool MapModified
-		{
-			get { return mapModified; }
-		}
-
 		public static bool IsEntityReferenceProperty( PropertyInfo property )
 		{
 			BrowsableAttribute[] attributes = (BrowsableAttribute[])property.GetCustomAttributes( typeof( BrowsableAttribute ), true );

@@ -70,13 +70,6 @@ namespace Engine
 				foreach( ConfigAttribute a in field.GetCustomAttributes( typeof( ConfigAttribute ), false ) )
 					parameters[ a.Section + "/" + a.Name ] = field;
 		}
-
-		public FieldInfo GetParameter( string section, string name )
-		{
-			FieldInfo field;
-			parameters.TryGetValue( section + "/" + name, out field );
-			return field;
-		}
 	}
 
 	/// <summary>The application's input state; the editor's viewport feeds it.</summary>

@@ -252,8 +252,6 @@ namespace Engine.EntitySystem
 
 		public IEnumerable<ClassInfo> Classes { get { return classes; } }
 
-		public IEnumerable<EntityType> Types { get { return types; } }
-
 		static EntityType CreateType( ClassInfo info, string name, string filePath )
 		{
 			EntityType type = (EntityType)Activator.CreateInstance( info.TypeClassType, true );

@@ -72,6 +72,13 @@ namespace MapEditor.Tests
 	public class EditorTests
 	{
 		[Fact]
+		public void StartWithoutAMapSaysHowToCallIt()
+		{
+			MethodInfo main = typeof( Program ).GetMethod( "Main", BindingFlags.NonPublic | BindingFlags.Static );
+			Assert.Equal( 1, main.Invoke( null, new object[] { new string[ 0 ] } ) );
+		}
+
+		[Fact]
 		public void StartListsTheMapsEntitiesInTheEntitiesView()
 		{
 			using( EditorHost host = Editor.Start() )
@@ -98,7 +105,7 @@ namespace MapEditor.Tests
 				MapEditorController controller = MapEditorController.Instance();
 
 				controller.DeleteSelectedEntities();
-				Assert.False( UndoSystem.Instance.CanUndo );
+				Assert.False( Editor.Field<ToolStripMenuItem>( host, "undoItem" ).Enabled );
 
 				controller.SelectEntity( doorLogic, true, false );
 				controller.DeleteSelectedEntities();
@@ -106,6 +113,7 @@ namespace MapEditor.Tests
 				Assert.True( doorLogic.IsEditorExcludedFromWorld() );
 				Assert.Null( host.EntitiesView().GetNode( doorLogic ) );
 				Assert.Empty( controller.SelectedEntities() );
+				Assert.True( Editor.Field<ToolStripMenuItem>( host, "undoItem" ).Enabled );
 
 				UndoSystem.Instance.Undo();
 				Assert.Same( doorLogic, door.LogicClass );
