@@ -48,6 +48,28 @@ namespace MapEditor.Tests
 		}
 
 		[Fact]
+		public void EditClassRenamesTheSelectedClass()
+		{
+			using( EditorHost host = Editor.Start() )
+			{
+				LogicClass game = Editor.Find<LogicClass>( c => c.ClassName == "Game" );
+				MapEditorController.Instance().SelectEntity( game, true, false );
+				ToolStripMenuItem logicMenu = (ToolStripMenuItem)host.MainMenuStrip.Items[ 1 ];
+				bool classTypeEnabled = true;
+				Editor.Modal( delegate { logicMenu.DropDownItems[ 1 ].PerformClick(); },
+					delegate( Form dialog )
+					{
+						classTypeEnabled = Editor.Field<ComboBox>( dialog, "comboBoxClassType" ).Enabled;
+						Editor.Field<TextBox>( dialog, "textBoxName" ).Text = "Rules";
+						Editor.Field<Button>( dialog, "buttonOK" ).PerformClick();
+					} );
+				Assert.False( classTypeEnabled );
+				Assert.Equal( "Rules", game.ClassName );
+				Assert.Equal( "Rules", host.EntitiesView().GetNode( game ).Text );
+			}
+		}
+
+		[Fact]
 		public void EntityClassListLeavesOutClassesNotBrowsableByTheLogicSystem()
 		{
 			using( EditorHost host = Editor.Start() )
