@@ -22,7 +22,7 @@ namespace Engine.EntitySystem
 	public class LogicClassManager : Entity
 	{
 		[Browsable( false )]
-		public IEnumerable<LogicClass> Classes { get { return Children.OfType<LogicClass>(); } }
+		public IEnumerable<LogicClass> Classes { get { return Children.OfType<LogicClass>().Where( c => !c.IsEditorExcludedFromWorld() ); } }
 	}
 
 	public class LogicClassType : EntityType
@@ -145,7 +145,7 @@ namespace Engine.EntitySystem.LogicSystem
 				if( child == top )
 					break;
 				LogicDeclareLocalVariableAction declare = child as LogicDeclareLocalVariableAction;
-				if( declare != null )
+				if( declare != null && !declare.IsEditorExcludedFromWorld() )
 					result.Add( new LogicLocalVariable( declare.VariableName, declare.VariableType ) );
 			}
 			return result;

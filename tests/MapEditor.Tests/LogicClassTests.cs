@@ -44,6 +44,15 @@ namespace MapEditor.Tests
 
 				Engine.Utils.UndoSystem.Instance.Undo();
 				Assert.True( rules.IsEditorExcludedFromWorld() );
+				Editor.Modal( ( (ToolStripMenuItem)host.MainMenuStrip.Items[ 1 ] ).DropDownItems[ 0 ].PerformClick,
+					delegate( Form dialog )
+					{
+						Fill( (LogicClassDialog)dialog, "Rules", 0, null );
+						Editor.Field<Button>( dialog, "buttonOK" ).PerformClick();
+					},
+					delegate( Form message ) { message.Close(); },
+					delegate( Form dialog ) { dialog.DialogResult = DialogResult.Cancel; } );
+				Assert.NotSame( rules, Assert.Single( LogicSystemManager.Instance.MapClassManager.Classes, c => c.ClassName == "Rules" ) );
 			}
 		}
 
