@@ -1,5 +1,7 @@
 using System;
 using System.Collections.Generic;
+using System.ComponentModel;
+using System.Globalization;
 using System.Linq;
 using System.Windows.Forms;
 using Engine.EntitySystem.LogicSystem;
@@ -51,6 +53,9 @@ namespace LogicEditorDialogs
 				return true;
 			}
 
+			if( linkName == TextCodec.DecodeBase64Unicode( "dgBhAGwAdQBlAA==" ) )//"value"
+				return EnterConstantValue( constant, owner );
+
 			if( linkName == TextCodec.DecodeBase64Unicode( "dAB5AHAAZQA=" ) )//"type"
 				return ChooseVariableType( (LogicDeclareLocalVariableAction)action, owner );
 
@@ -59,39 +64,67 @@ namespace LogicEditorDialogs
 
 		static bool ChooseVariableType( LogicDeclareLocalVariableAction action, Form owner )
 		{
-			using( Form form = new Form() )
+			ComboBox comboBox = new ComboBox();
+			comboBox.DropDownStyle = ComboBoxStyle.DropDownList;
+			TypeSelector.FillTypeComboBoxWithoutVoid( comboBox, null, action.VariableType );
+			using( Form form = CreateChooser( TextCodec.DecodeBase64Unicode( "VgBhAHIAaQBhAGIAbABlACAAVAB5AHAAZQA=" ), comboBox ) )//"Variable Type"
 			{
-				ComboBox comboBox = new ComboBox();
-				comboBox.DropDownStyle = ComboBoxStyle.DropDownList;
-				comboBox.SetBounds( 12, 12, 234, 21 );
-				TypeSelector.FillTypeComboBoxWithoutVoid( comboBox, null, action.VariableType );
-
-				Button buttonOK = new Button();
-				buttonOK.Text = TextCodec.DecodeBase64Unicode( "TwBLAA==" );//"OK"
-				buttonOK.DialogResult = DialogResult.OK;
-				buttonOK.SetBounds( 90, 44, 75, 23 );
-
-				Button buttonCancel = new Button();
-				buttonCancel.Text = TextCodec.DecodeBase64Unicode( "QwBhAG4AYwBlAGwA" );//"Cancel"
-				buttonCancel.DialogResult = DialogResult.Cancel;
-				buttonCancel.SetBounds( 171, 44, 75, 23 );
-
-				form.Text = TextCodec.DecodeBase64Unicode( "VgBhAHIAaQBhAGIAbABlACAAVAB5AHAAZQA=" );//"Variable Type"
-				form.ClientSize = new System.Drawing.Size( 258, 79 );
-				form.FormBorderStyle = FormBorderStyle.FixedDialog;
-				form.MinimizeBox = false;
-				form.MaximizeBox = false;
-				form.ShowInTaskbar = false;
-				form.StartPosition = FormStartPosition.CenterParent;
-				form.AcceptButton = buttonOK;
-				form.CancelButton = buttonCancel;
-				form.Controls.AddRange( new Control[] { comboBox, buttonOK, buttonCancel } );
-
 				if( form.ShowDialog( owner ) != DialogResult.OK )
 					return false;
 				action.VariableType = TypeSelector.GetSelectedType( comboBox );
 				return true;
 			}
+		}
+
+		static bool EnterConstantValue( LogicGetConstantValueAction constant, Form owner )
+		{
+			TypeConverter converter = TypeDescriptor.GetConverter( constant.ValueType );
+			TextBox textBox = new TextBox();
+			textBox.Text = converter.ConvertToString( null, CultureInfo.InvariantCulture, constant.Value );
+			using( Form form = CreateChooser( constant.ValueType.Name, textBox ) )
+			{
+				if( form.ShowDialog( owner ) != DialogResult.OK )
+					return false;
+				try
+				{
+					constant.Value = converter.ConvertFromString( null, CultureInfo.InvariantCulture, textBox.Text );
+				}
+				catch( Exception )
+				{
+					Engine.Log.Warning( string.Format( TextCodec.DecodeBase64Unicode( "IgB7ADAAfQAiACAAaQBzACAAbgBvAHQAIABhACAAdgBhAGwAaQBkACAAewAxAH0AIAB2AGEAbAB1AGUALgA=" ), textBox.Text, constant.ValueType.Name ) );//"\"{0}\" is not a valid {1} value."
+					return false;
+				}
+				return true;
+			}
+		}
+
+		/// <summary>The small modal form holding the given editor above OK and Cancel.</summary>
+		static Form CreateChooser( string text, Control editor )
+		{
+			Form form = new Form();
+			editor.SetBounds( 12, 12, 234, 21 );
+
+			Button buttonOK = new Button();
+			buttonOK.Text = TextCodec.DecodeBase64Unicode( "TwBLAA==" );//"OK"
+			buttonOK.DialogResult = DialogResult.OK;
+			buttonOK.SetBounds( 90, 44, 75, 23 );
+
+			Button buttonCancel = new Button();
+			buttonCancel.Text = TextCodec.DecodeBase64Unicode( "QwBhAG4AYwBlAGwA" );//"Cancel"
+			buttonCancel.DialogResult = DialogResult.Cancel;
+			buttonCancel.SetBounds( 171, 44, 75, 23 );
+
+			form.Text = text;
+			form.ClientSize = new System.Drawing.Size( 258, 79 );
+			form.FormBorderStyle = FormBorderStyle.FixedDialog;
+			form.MinimizeBox = false;
+			form.MaximizeBox = false;
+			form.ShowInTaskbar = false;
+			form.StartPosition = FormStartPosition.CenterParent;
+			form.AcceptButton = buttonOK;
+			form.CancelButton = buttonCancel;
+			form.Controls.AddRange( new Control[] { editor, buttonOK, buttonCancel } );
+			return form;
 		}
 	}
 }

@@ -114,23 +114,49 @@ namespace MapEditor.Tests
 			}
 		}
 
+		static bool ClickValue( LogicGetConstantValueAction constant, Action<Form> answer )
+		{
+			bool changed = false;
+			Editor.Modal( delegate { changed = LogicEditorDialogs.LogicActionEditor.ShowActionContextMenu( constant, "value", new RichTextBoxEx() ); },
+				delegate( Form chooser )
+				{
+					answer( chooser );
+					chooser.AcceptButton.PerformClick();
+				},
+				delegate( Form warning ) { warning.Close(); } );
+			return changed;
+		}
+
+		static LogicGetConstantValueAction NewConstant( Type valueType )
+		{
+			LogicGetConstantValueAction constant = (LogicGetConstantValueAction)Entities.Instance.Create( "LogicGetConstantValueAction",
+				Editor.Find<LogicMethod>( m => m.MethodName == "Open" ) );
+			constant.ValueType = valueType;
+			return constant;
+		}
+
 		[Fact]
 		public void ValueLinkSetsABoolConstantThroughTheChooser()
 		{
 			using( EditorHost host = Editor.Start() )
 			{
-				LogicGetConstantValueAction constant = (LogicGetConstantValueAction)Entities.Instance.Create( "LogicGetConstantValueAction",
-					Editor.Find<LogicMethod>( m => m.MethodName == "Open" ) );
-				constant.ValueType = typeof( bool );
-				bool changed = false;
-				Editor.Modal( delegate { changed = LogicEditorDialogs.LogicActionEditor.ShowActionContextMenu( constant, "value", new RichTextBoxEx() ); },
-					delegate( Form chooser )
-					{
-						chooser.Controls.OfType<EditorControls.ValueSelectorControl>().Single().Controls.OfType<ComboBox>().Single().SelectedItem = true;
-						chooser.AcceptButton.PerformClick();
-					} );
-				Assert.True( changed );
+				LogicGetConstantValueAction constant = NewConstant( typeof( bool ) );
+				Assert.True( ClickValue( constant, chooser =>
+					chooser.Controls.OfType<EditorControls.ValueSelectorControl>().Single().Controls.OfType<ComboBox>().Single().SelectedItem = true ) );
 				Assert.Equal( true, constant.Value );
+			}
+		}
+
+		[Fact]
+		public void ValueLinkReadsAnyOtherConstantFromTextAndRefusesTextItsTypeCannotRead()
+		{
+			using( EditorHost host = Editor.Start() )
+			{
+				LogicGetConstantValueAction constant = NewConstant( typeof( float ) );
+				Assert.False( ClickValue( constant, chooser => chooser.Controls.OfType<TextBox>().Single().Text = "abc" ) );
+				Assert.Equal( 0f, constant.Value );
+				Assert.True( ClickValue( constant, chooser => chooser.Controls.OfType<TextBox>().Single().Text = "2.5" ) );
+				Assert.Equal( 2.5f, constant.Value );
 			}
 		}
 
