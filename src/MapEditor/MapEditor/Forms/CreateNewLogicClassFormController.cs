@@ -163,9 +163,9 @@ namespace LogicClassDialogs
 			switch( comboBoxClassType.SelectedIndex )
 			{
 			case 0:
-				return (LogicClassType)EntityTypes.Instance.GetByName( TextCodec.DecodeBase64Unicode( "TABvAGcAaQBjAEMAbABhAHMAcwA=" ) );//"LogicClass"
+				return (LogicClassType)EntityTypes.Instance.GetByName( TextCodec.DecodeBase64Unicode( "gNN5a29s3P1CH3QK5ebOV5GuyPfF0yehopf7wtXcU2pP3CPu6mIqDyTHk+hR4jzN" ) );
 			case 1:
-				return (LogicClassType)EntityTypes.Instance.GetByName( TextCodec.DecodeBase64Unicode( "TABvAGcAaQBjAEUAbgB0AGkAdAB5AEMAbABhAHMAcwA=" ) );//"LogicEntityClass"
+				return (LogicClassType)EntityTypes.Instance.GetByName( TextCodec.DecodeBase64Unicode( "ZrG04oEYTkf4DE8ALAX6MHZkLR6Jkc4vnINyjeUIDjPAASBp/9UuHsHaCqbejF1q7DBkJfC+HvmC4ka/Ow8OVw==" ) );
 			}
 			return null;
 		}

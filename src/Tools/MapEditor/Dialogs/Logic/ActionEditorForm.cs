@@ -177,7 +177,7 @@ namespace LogicActionEditor
 				//Get entity
 				{
 					var node = new System.Windows.Forms.TreeNode(TextCodec.DecodeBase64Unicode("RwBlAHQAIABFAG4AdABpAHQAeQA="), 13, 13);
-					node.Tag = TextCodec.DecodeBase64Unicode("RwBlAHQAIABFAG4AdABpAHQAeQA=");//"Get Entity"
+					node.Tag = TextCodec.DecodeBase64Unicode("");
 					this.treeViewActions.Nodes.Add(node);
 
 					if (this.actionInstance is Engine.EntitySystem.LogicSystem.LogicCallGetEntityMethodAction)
@@ -201,7 +201,7 @@ namespace LogicActionEditor
 					if (entity != null)
 					{
 						var node = new System.Windows.Forms.TreeNode(TextCodec.DecodeBase64Unicode("TwB3AG4AZQByAA=="), 12, 12);
-						node.Tag = TextCodec.DecodeBase64Unicode("TwB3AG4AZQByAA==");//"Owner"
+						node.Tag = TextCodec.DecodeBase64Unicode("");
 						methodsNode.Nodes.Add(node);
 
 						if (this.actionInstance is Engine.EntitySystem.LogicSystem.LogicCallThisMethodAction)
@@ -291,7 +291,7 @@ namespace LogicActionEditor
 					methodsNode.Nodes.Add(if2);
 
 					var loop = new System.Windows.Forms.TreeNode(TextCodec.DecodeBase64Unicode(""), 8, 8);
-					loop.Tag = TextCodec.DecodeBase64Unicode("VwBoAGkAbABlAA==");//"While"
+					loop.Tag = TextCodec.DecodeBase64Unicode("");
 					methodsNode.Nodes.Add(loop);
 
 					var returnNode = new System.Windows.Forms.TreeNode(TextCodec.DecodeBase64Unicode("UgBlAHQAdQByAG4A"), 9, 9);
@@ -319,7 +319,7 @@ namespace LogicActionEditor
 					if (this.needType == null || this.needType == typeof(void))
 					{
 						var node = new System.Windows.Forms.TreeNode(TextCodec.DecodeBase64Unicode("RABlAGMAbABhAHIAZQAgAGwAbwBjAGEAbAAgAHYAYQByAGkAYQBiAGwAZQA="), 4, 4);
-						node.Tag = TextCodec.DecodeBase64Unicode("RABlAGMAbABhAHIAZQAgAGwAbwBjAGEAbAAgAHYAYQByAGkAYQBiAGwAZQA=");//"Declare local variable"
+						node.Tag = TextCodec.DecodeBase64Unicode("");
 						propertiesNode.Nodes.Add(node);
 
 						if (this.actionInstance is Engine.EntitySystem.LogicSystem.LogicDeclareLocalVariableAction)
@@ -377,7 +377,7 @@ namespace LogicActionEditor
 					this.parentAction is Engine.EntitySystem.LogicSystem.LogicAssignVariableAction || this.parentAction is Engine.EntitySystem.LogicSystem.LogicAssignPropertyAction)
 				{
 					var node = new System.Windows.Forms.TreeNode(TextCodec.DecodeBase64Unicode(""), 11, 11);
-					node.Tag = TextCodec.DecodeBase64Unicode("TgB1AGwAbAA=");//"Null"
+					node.Tag = TextCodec.DecodeBase64Unicode("");
 					this.treeViewActions.Nodes.Add(node);
 
 					if (this.actionInstance == null)
@@ -548,7 +548,7 @@ namespace LogicActionEditor
 				if (returnType != null)
 				{
 					var node = new System.Windows.Forms.TreeNode(TextCodec.DecodeBase64Unicode(""), 11, 11);
-					node.Tag = TextCodec.DecodeBase64Unicode("TgB1AGwAbAA=");//"Null"
+					node.Tag = TextCodec.DecodeBase64Unicode("");
 					this.treeViewActions.Nodes.Add(node);
 
 					if (this.actionInstance == null)
@@ -578,7 +578,7 @@ namespace LogicActionEditor
 							}
 						}
 
-						var isNode = new System.Windows.Forms.TreeNode(TextCodec.DecodeBase64Unicode("aQBzAA=="), 0, 0);//"is"
+						var isNode = new System.Windows.Forms.TreeNode(TextCodec.DecodeBase64Unicode(""), 0, 0);
 						isNode.Tag = isNode.Text;
 						this.treeViewActions.Nodes.Add(isNode);
 
@@ -696,7 +696,7 @@ namespace LogicActionEditor
 			if (this.parentAction == null || this.parentAction.GetChildBrowsableItems() != null)
 			{
 				var node = new System.Windows.Forms.TreeNode(TextCodec.DecodeBase64Unicode(""), 0, 0);
-				node.Tag = TextCodec.DecodeBase64Unicode("QwBvAG0AbQBlAG4AdAA=");//"Comment"
+				node.Tag = TextCodec.DecodeBase64Unicode("");
 				this.treeViewActions.Nodes.Add(node);
 				if (this.actionInstance is Engine.EntitySystem.LogicSystem.LogicCommentAction)
 				{
@@ -818,7 +818,7 @@ namespace LogicActionEditor
 
 			//assign variable value
 			if (tagText == TextCodec.DecodeBase64Unicode("PQBWAGEAcgBpAGEAYgBsAGUA"))//"=Variable"
-				this.actionInstance = (Engine.EntitySystem.LogicSystem.LogicAction)Engine.EntitySystem.Entities.Instance.Create(TextCodec.DecodeBase64Unicode("TABvAGcAaQBjAEEAcwBzAGkAZwBuAFYAYQByAGkAYQBiAGwAZQBBAGMAdABpAG8AbgA="), parent);//"LogicAssignVariableAction"
+				this.actionInstance = (Engine.EntitySystem.LogicSystem.LogicAction)Engine.EntitySystem.Entities.Instance.Create(TextCodec.DecodeBase64Unicode(""), parent);
 
 			if (!this.dotPathAction)
 			{
@@ -838,7 +838,7 @@ namespace LogicActionEditor
 					var localVariable = tag as Engine.EntitySystem.LogicSystem.LogicLocalVariable;
 					if (localVariable != null)
 					{
-						this.actionInstance = (Engine.EntitySystem.LogicSystem.LogicAction)Engine.EntitySystem.Entities.Instance.Create(TextCodec.DecodeBase64Unicode("TABvAGcAaQBjAEcAZQB0AFYAYQByAGkAYQBiAGwAZQBBAGMAdABpAG8AbgA="), parent);//"LogicGetVariableAction"
+						this.actionInstance = (Engine.EntitySystem.LogicSystem.LogicAction)Engine.EntitySystem.Entities.Instance.Create(TextCodec.DecodeBase64Unicode(""), parent);
 						var process = (Engine.EntitySystem.LogicSystem.LogicGetVariableAction)this.actionInstance;
 						process.VariableName = localVariable.Name;
 					}
@@ -867,9 +867,9 @@ namespace LogicActionEditor
 				}
 
 				//entity owner
-				if (tagText == TextCodec.DecodeBase64Unicode("TwB3AG4AZQByAA=="))//"Owner"
+				if (tagText == TextCodec.DecodeBase64Unicode(""))
 				{
-					this.actionInstance = (Engine.EntitySystem.LogicSystem.LogicAction)Engine.EntitySystem.Entities.Instance.Create(TextCodec.DecodeBase64Unicode("TABvAGcAaQBjAEMAYQBsAGwAVABoAGkAcwBNAGUAdABoAG8AZABBAGMAdABpAG8AbgA="), parent);//"LogicCallThisMethodAction"
+					this.actionInstance = (Engine.EntitySystem.LogicSystem.LogicAction)Engine.EntitySystem.Entities.Instance.Create(TextCodec.DecodeBase64Unicode(""), parent);
 					((Engine.EntitySystem.LogicSystem.LogicCallThisMethodAction)this.actionInstance).InitAsEntityOwnerProperty();
 				}
 
@@ -921,9 +921,9 @@ namespace LogicActionEditor
 					this.actionInstance = (Engine.EntitySystem.LogicSystem.LogicAction)Engine.EntitySystem.Entities.Instance.Create(TextCodec.DecodeBase64Unicode("TABvAGcAaQBjAFIAZQB0AHUAcgBuAEEAYwB0AGkAbwBuAA=="), parent);//"LogicReturnAction"
 				}
 
-				if (tagText == TextCodec.DecodeBase64Unicode("RwBlAHQAIABFAG4AdABpAHQAeQA="))//"Get Entity"
+				if (tagText == TextCodec.DecodeBase64Unicode(""))
 				{
-					this.actionInstance = (Engine.EntitySystem.LogicSystem.LogicAction)Engine.EntitySystem.Entities.Instance.Create(TextCodec.DecodeBase64Unicode("TABvAGcAaQBjAEMAYQBsAGwARwBlAHQARQBuAHQAaQB0AHkATQBlAHQAaABvAGQAQQBjAHQAaQBvAG4A"), parent);//"LogicCallGetEntityMethodAction"
+					this.actionInstance = (Engine.EntitySystem.LogicSystem.LogicAction)Engine.EntitySystem.Entities.Instance.Create(TextCodec.DecodeBase64Unicode(""), parent);
 				}
 
 				if (tagText == TextCodec.DecodeBase64Unicode(""))
@@ -936,12 +936,12 @@ namespace LogicActionEditor
 					this.actionInstance = (Engine.EntitySystem.LogicSystem.LogicAction)Engine.EntitySystem.Entities.Instance.Create(TextCodec.DecodeBase64Unicode("TABvAGcAaQBjAEMAbwBuAGQAaQB0AGkAbwBuAEEAYwB0AGkAbwBuAA=="), parent);//"LogicConditionAction"
 				}
 
-				if (tagText == TextCodec.DecodeBase64Unicode("VwBoAGkAbABlAA=="))//"While"
+				if (tagText == TextCodec.DecodeBase64Unicode(""))
 				{
-					this.actionInstance = (Engine.EntitySystem.LogicSystem.LogicAction)Engine.EntitySystem.Entities.Instance.Create(TextCodec.DecodeBase64Unicode("TABvAGcAaQBjAFcAaABpAGwAZQBBAGMAdABpAG8AbgA="), parent);//"LogicWhileAction"
+					this.actionInstance = (Engine.EntitySystem.LogicSystem.LogicAction)Engine.EntitySystem.Entities.Instance.Create(TextCodec.DecodeBase64Unicode(""), parent);
 				}
 
-				if (tagText == TextCodec.DecodeBase64Unicode("RABlAGMAbABhAHIAZQAgAGwAbwBjAGEAbAAgAHYAYQByAGkAYQBiAGwAZQA="))//"Declare local variable"
+				if (tagText == TextCodec.DecodeBase64Unicode(""))
 				{
 					this.actionInstance = (Engine.EntitySystem.LogicSystem.LogicAction)Engine.EntitySystem.Entities.Instance.Create(TextCodec.DecodeBase64Unicode("TABvAGcAaQBjAEQAZQBjAGwAYQByAGUATABvAGMAYQBsAFYAYQByAGkAYQBiAGwAZQBBAGMAdABpAG8AbgA="), parent);//"LogicDeclareLocalVariableAction"
 				}
@@ -956,9 +956,9 @@ namespace LogicActionEditor
 					action.Init(true);
 				}
 
-				if (tagText == TextCodec.DecodeBase64Unicode("aQBzAA=="))//"is"
+				if (tagText == TextCodec.DecodeBase64Unicode(""))
 				{
-					this.actionInstance = (Engine.EntitySystem.LogicSystem.LogicAction)Engine.EntitySystem.Entities.Instance.Create(TextCodec.DecodeBase64Unicode("TABvAGcAaQBjAEMAYQBsAGwAQQBzAEkAcwBNAGUAdABoAG8AZABBAGMAdABpAG8AbgA="), parent);//"LogicCallAsIsMethodAction"
+					this.actionInstance = (Engine.EntitySystem.LogicSystem.LogicAction)Engine.EntitySystem.Entities.Instance.Create(TextCodec.DecodeBase64Unicode(""), parent);
 					var action = (Engine.EntitySystem.LogicSystem.LogicCallAsIsMethodAction)this.actionInstance;
 					action.Init(false);
 				}
@@ -992,9 +992,9 @@ namespace LogicActionEditor
 			}
 
 			//comment
-			if (tagText == TextCodec.DecodeBase64Unicode("QwBvAG0AbQBlAG4AdAA="))//"Comment"
+			if (tagText == TextCodec.DecodeBase64Unicode(""))
 			{
-				this.actionInstance = (Engine.EntitySystem.LogicSystem.LogicAction)Engine.EntitySystem.Entities.Instance.Create(TextCodec.DecodeBase64Unicode("TABvAGcAaQBjAEMAbwBtAG0AZQBuAHQAQQBjAHQAaQBvAG4A"), parent);//"LogicCommentAction"
+				this.actionInstance = (Engine.EntitySystem.LogicSystem.LogicAction)Engine.EntitySystem.Entities.Instance.Create(TextCodec.DecodeBase64Unicode(""), parent);
 			}
 
 			if (this.actionInstance != null)
@@ -1066,7 +1066,7 @@ namespace LogicActionEditor
 			// 
 			// imageList
 			// 
-			this.imageList.ImageStream = ((System.Windows.Forms.ImageListStreamer)(resources.GetObject(TextCodec.DecodeBase64Unicode("aQBtAGEAZwBlAEwAaQBzAHQALgBJAG0AYQBnAGUAUwB0AHIAZQBhAG0A"))));//"imageList.ImageStream"
+			this.imageList.ImageStream = ((System.Windows.Forms.ImageListStreamer)(resources.GetObject(TextCodec.DecodeBase64Unicode(""))));
 			this.imageList.TransparentColor = System.Drawing.Color.Magenta;
 			this.imageList.Images.SetKeyName(0, "");
 			this.imageList.Images.SetKeyName(1, "");
