@@ -11,7 +11,7 @@ namespace MapEditor
 		internal static MainWindowNamespace.EditorHost Start( string mapPath )
 		{
 			EntitySystemWorld.Init( new WorldImpls.EntitySystemWorldImpl() );
-			EditorBase.ResourceTypeManager.Instance.Register( new EditorBase.ResourceType( TextCodec.DecodeBase64Unicode("RQBuAHQAaQB0AHkAVAB5AHAAZQA="), TextCodec.DecodeBase64Unicode("dAB5AHAAZQA=") ) );//"EntityType"//"type"
+			EditorBase.ResourceTypeManager.Instance.Register( new EditorBase.ResourceType( TextCodec.DecodeBase64Unicode("RQBuAHQAaQB0AHkAVAB5AHAAZQA="), TextCodec.DecodeBase64Unicode("dAB5AHAAZQA=") ) );//"type"
 			MapLoader.Load( mapPath );
 			new MapEditing.MapEditorController();
 			return new MainWindowNamespace.EditorHost();

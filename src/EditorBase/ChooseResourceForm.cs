@@ -32,7 +32,7 @@ namespace EditorBase
 			okButton.Enabled = false;
 			okButton.DialogResult = DialogResult.OK;
 			okButton.Location = new Point( 132, 262 );
-			okButton.Text = TextCodec.DecodeBase64Unicode( "TwBLAA==" );//"OK"
+			okButton.Text = TextCodec.DecodeBase64Unicode( "TwBLAA==" );
 			cancelButton.DialogResult = DialogResult.Cancel;
 			cancelButton.Location = new Point( 213, 262 );
 			cancelButton.Text = TextCodec.DecodeBase64Unicode( "QwBhAG4AYwBlAGwA" );//"Cancel"

@@ -13,7 +13,7 @@ namespace EditorControls
 			{
 				ValueSelectorControl control = new ValueSelectorControl( values, value );
 				Button ok = new Button();
-				ok.Text = TextCodec.DecodeBase64Unicode("TwBLAA==");//"OK"
+				ok.Text = TextCodec.DecodeBase64Unicode("TwBLAA==");
 				ok.DialogResult = DialogResult.OK;
 				ok.Location = new Point( control.Width - 75, control.Height + 6 );
 				form.Text = caption;

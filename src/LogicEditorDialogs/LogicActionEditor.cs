@@ -105,7 +105,7 @@ namespace LogicEditorDialogs
 			editor.SetBounds( 12, 12, 234, 21 );
 
 			Button buttonOK = new Button();
-			buttonOK.Text = TextCodec.DecodeBase64Unicode( "TwBLAA==" );//"OK"
+			buttonOK.Text = TextCodec.DecodeBase64Unicode( "TwBLAA==" );
 			buttonOK.DialogResult = DialogResult.OK;
 			buttonOK.SetBounds( 90, 44, 75, 23 );
 

@@ -25,7 +25,7 @@ namespace MainWindowNamespace
 		readonly EntityPropertyGrid propertiesView = new EntityPropertyGrid();
 		readonly MapViewportControl viewport = new MapViewportControl();
 		ToolStripMenuItem undoItem, redoItem;
-		ToolStripButton toolStripButtonMove, toolStripButtonRotate, toolStripButtonScale;
+		ToolStripButton moveButton, rotateButton, scaleButton;
 		bool mapModified;
 
 		public EditorHost()
@@ -112,9 +112,9 @@ namespace MainWindowNamespace
 
 		void UpdateGizmoButtons( object sender, EventArgs e )
 		{
-			toolStripButtonMove.Checked = Gizmo.Instance.Mode == Gizmo.Modes.Translate;
-			toolStripButtonRotate.Checked = Gizmo.Instance.Mode == Gizmo.Modes.Rotate;
-			toolStripButtonScale.Checked = Gizmo.Instance.Mode == Gizmo.Modes.Scale;
+			moveButton.Checked = Gizmo.Instance.Mode == Gizmo.Modes.Translate;
+			rotateButton.Checked = Gizmo.Instance.Mode == Gizmo.Modes.Rotate;
+			scaleButton.Checked = Gizmo.Instance.Mode == Gizmo.Modes.Scale;
 		}
 
 		Entity GetSelected()
@@ -205,7 +205,7 @@ namespace MainWindowNamespace
 				App.MapDecorating.DecorativePlacement.CommitTypeChanges( type );
 		}
 
-		void UpdateObjectsAlignment()
+		void UpdateItemsPositions()
 		{
 			App.MapDecorating.DecorativePlacement.UpdateItemsPositions( null, Rect.Cleared );
 		}
@@ -224,7 +224,6 @@ namespace MainWindowNamespace
 
 		void InitializeComponent()
 		{
-			ComponentResourceManager resources = new ComponentResourceManager( typeof( EditorHost ) );
 			undoItem = Item( TextCodec.DecodeBase64Unicode("VQBuAGQAbwA="), Undo, Keys.Control | Keys.Z );//"Undo"
 			redoItem = Item( TextCodec.DecodeBase64Unicode("UgBlAGQAbwA="), Redo, Keys.Control | Keys.Y );//"Redo"
 
@@ -234,17 +233,14 @@ namespace MainWindowNamespace
 			menu.Items.Add( new ToolStripMenuItem( TextCodec.DecodeBase64Unicode("TABvAGcAaQBjAA=="), null, Item( TextCodec.DecodeBase64Unicode("TgBlAHcAIABDAGwAYQBzAHMA"), NewLogicClass ),//"Logic"//"New Class"
 				Item( TextCodec.DecodeBase64Unicode("RQBkAGkAdAAgAEMAbABhAHMAcwA="), EditLogicClass ), Item( TextCodec.DecodeBase64Unicode("QQBkAGQAIABBAGMAdABpAG8AbgA="), AddAction ) ) );//"Edit Class"//"Add Action"
 			menu.Items.Add( new ToolStripMenuItem( TextCodec.DecodeBase64Unicode("VABlAHIAcgBhAGkAbgA="), null, Item( TextCodec.DecodeBase64Unicode("RQBkAGkAdAAgAFQAZQByAHIAYQBpAG4A"), EditTerrain ) ) );//"Terrain"//"Edit Terrain"
-			menu.Items.Add( new ToolStripMenuItem( TextCodec.DecodeBase64Unicode("RABlAGMAbwByAGEAdABpAHYAZQA="), null, Item( TextCodec.DecodeBase64Unicode("VQBwAGQAYQB0AGUAIABPAGIAagBlAGMAdABzACAAQQBsAGkAZwBuAG0AZQBuAHQA"), UpdateObjectsAlignment ),//"Decorative"//"Update Objects Alignment"
+			menu.Items.Add( new ToolStripMenuItem( TextCodec.DecodeBase64Unicode("RABlAGMAbwByAGEAdABpAHYAZQA="), null, Item( TextCodec.DecodeBase64Unicode("VQBwAGQAYQB0AGUAIABJAHQAZQBtAHMAIABQAG8AcwBpAHQAaQBvAG4AcwA="), UpdateItemsPositions ),//"Decorative"//"Update Items Positions"
 				Item( TextCodec.DecodeBase64Unicode("UgBhAG4AZABvAG0AaQB6AGUAIABNAGUAcwBoAGUAcwA="), RandomizeMeshes ), Item( TextCodec.DecodeBase64Unicode("UgBlAG0AbwB2AGUAIABJAHQAZQBtAHMAIABvAGYAIABUAHkAcABlAA=="), RemoveItemsOfType ) ) );//"Randomize Meshes"//"Remove Items of Type"
 
 			ToolStrip toolStrip = new ToolStrip();
-			toolStripButtonMove = GizmoButton( TextCodec.DecodeBase64Unicode("TQBvAHYAZQA="), Gizmo.Modes.Translate );//"Move"
-			toolStripButtonRotate = GizmoButton( TextCodec.DecodeBase64Unicode("UgBvAHQAYQB0AGUA"), Gizmo.Modes.Rotate );//"Rotate"
-			toolStripButtonRotate.Image = (Image)resources.GetObject( TextCodec.DecodeBase64Unicode("dABvAG8AbABTAHQAcgBpAHAAQgB1AHQAdABvAG4AUgBvAHQAYQB0AGUALgBJAG0AYQBnAGUA") );//"toolStripButtonRotate.Image"
-			toolStripButtonScale = GizmoButton( TextCodec.DecodeBase64Unicode("UwBjAGEAbABlAA=="), Gizmo.Modes.Scale );//"Scale"
-			ToolStripButton alignButton = new ToolStripButton( null, MapEditor.Properties.Resources.BitmapResourceEleven(), delegate { UpdateObjectsAlignment(); } );
-			alignButton.ToolTipText = TextCodec.DecodeBase64Unicode("VQBwAGQAYQB0AGUAIABPAGIAagBlAGMAdABzACAAQQBsAGkAZwBuAG0AZQBuAHQA");//"Update Objects Alignment"
-			toolStrip.Items.AddRange( new ToolStripItem[] { toolStripButtonMove, toolStripButtonRotate, toolStripButtonScale, new ToolStripSeparator(), alignButton } );
+			moveButton = GizmoButton( TextCodec.DecodeBase64Unicode("TQBvAHYAZQA="), Gizmo.Modes.Translate );
+			rotateButton = GizmoButton( TextCodec.DecodeBase64Unicode("UgBvAHQAYQB0AGUA"), Gizmo.Modes.Rotate );
+			scaleButton = GizmoButton( TextCodec.DecodeBase64Unicode("UwBjAGEAbABlAA=="), Gizmo.Modes.Scale );//"Scale"
+			toolStrip.Items.AddRange( new ToolStripItem[] { moveButton, rotateButton, scaleButton } );
 
 			entitiesView.Dock = DockStyle.Fill;
 			entitiesView.HideSelection = false;

@@ -22,8 +22,8 @@ namespace MapEditor.Tests
 		{
 			return delegate( Form form )
 			{
-				( (Button)form.Controls[ "buttonChooseType" ] ).PerformClick();
-				( (CheckBox)form.Controls[ "checkBoxChangeAllSameTypes" ] ).Checked = applyToAll;
+				Editor.Field<Button>( form, "chooseTypeButton" ).PerformClick();
+				Editor.Field<CheckBox>( form, "applyToAllCheckBox" ).Checked = applyToAll;
 				Click( form, DialogResult.OK );
 			};
 		}

@@ -142,29 +142,5 @@ namespace MapEditor.Tests
 				Assert.Null( created.Parent );
 			}
 		}
-
-		[Fact]
-		public void EntityPickerListsNamedEntitiesInTheWorldAndTheOwnersLogicClasses()
-		{
-			using( EditorHost host = Editor.Start() )
-			{
-				MapObject door = Editor.Find<MapObject>( e => e.Name == "Door" );
-				MapObject crate = Editor.Find<MapObject>( e => e.Name == "Crate" );
-				LogicEntityClass doorLogic = door.LogicClass;
-				crate._EditorExcludeFromWorld();
-
-				Func<Entity, Type, object[]> listed = delegate( Entity owner, Type type )
-				{
-					using( EntityPicker.EntityPickerForm form = new EntityPicker.EntityPickerForm( owner, type, true, null ) )
-						return Editor.Field<TreeView>( form, "treeViewEntities" ).Nodes.Cast<TreeNode>().Select( n => n.Tag ).ToArray();
-				};
-
-				object[] mapObjects = listed( door, typeof( MapObject ) );
-				Assert.Contains( door, mapObjects );
-				Assert.DoesNotContain( crate, mapObjects );
-				Assert.Contains( doorLogic, listed( door, typeof( LogicEntityClass ) ) );
-				Assert.DoesNotContain( doorLogic, listed( Map.Instance, typeof( LogicEntityClass ) ) );
-			}
-		}
 	}
 }

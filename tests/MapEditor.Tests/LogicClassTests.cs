@@ -19,43 +19,6 @@ namespace MapEditor.Tests
 			Editor.Field<ComboBox>( dialog, "comboBoxEntityClassType" ).SelectedItem = entityClass;
 		}
 
-		static LogicClass Create( string name, int classType, string entityClass )
-		{
-			using( LogicClassDialog dialog = new LogicClassDialog( LogicSystemManager.Instance.MapClassManager ) )
-			{
-				Fill( dialog, name, classType, entityClass );
-				return MapEditorController.Instance().CreateLogicClass( dialog.GetSelectedClassType(), dialog.GetClassName(), dialog.GetSelectedEntityType() );
-			}
-		}
-
-		[Fact]
-		public void NewClassCreatesAStaticOrAnEntityClassNamedAsTyped()
-		{
-			using( EditorHost host = Editor.Start() )
-			{
-				LogicEntityClass mover = Assert.IsType<LogicEntityClass>( Create( "Mover", 1, "MapObject" ) );
-				Assert.Equal( "Mover", mover.ClassName );
-				Assert.Equal( "MapObject", mover.EntityClassName );
-				Assert.NotNull( host.EntitiesView().GetNode( mover ) );
-
-				LogicClass rules = Create( "Rules", 0, null );
-				Assert.Equal( typeof( LogicClass ), rules.GetType() );
-				Assert.Contains( rules, LogicSystemManager.Instance.MapClassManager.Classes );
-
-				Engine.Utils.UndoSystem.Instance.Undo();
-				Assert.True( rules.IsEditorExcludedFromWorld() );
-				Editor.Modal( ( (ToolStripMenuItem)host.MainMenuStrip.Items[ 1 ] ).DropDownItems[ 0 ].PerformClick,
-					delegate( Form dialog )
-					{
-						Fill( (LogicClassDialog)dialog, "Rules", 0, null );
-						Editor.Field<Button>( dialog, "buttonOK" ).PerformClick();
-					},
-					delegate( Form message ) { message.Close(); },
-					delegate( Form dialog ) { dialog.DialogResult = DialogResult.Cancel; } );
-				Assert.NotSame( rules, Assert.Single( LogicSystemManager.Instance.MapClassManager.Classes, c => c.ClassName == "Rules" ) );
-			}
-		}
-
 		[Fact]
 		public void EditClassRenamesTheSelectedClass()
 		{

@@ -106,7 +106,6 @@ namespace MapEditor.Tests
 
 				menu.Items[ 1 ].PerformClick();
 				Assert.Equal( Gizmo.Modes.Rotate, Gizmo.Instance.Mode );
-				Assert.NotNull( menu.Items[ 1 ].Image );
 			}
 		}
 	}
