@@ -165,9 +165,8 @@ namespace Engine.EntitySystem.LogicSystem
 	}
 
 	/// <summary>
-	/// An action of a method. Its linked text marks what the user can set as links: "&lt;!&lt;!name a shown!&gt;!&gt;",
-	/// a value as "&lt;!&lt;!name v shown!&gt;!&gt;", bold text as "&lt;!&lt;!font bold text!&gt;!&gt;".
-	/// Arguments are child actions in numbered slots, links "arg0", "arg1"...
+	/// An action of a method. Its linked text is plain text: the stand-in writes no link markup.
+	/// Arguments are child actions in numbered slots.
 	/// </summary>
 	[LogicSystemBrowsable( false )]
 	public abstract class LogicAction : Entity
@@ -209,12 +208,12 @@ namespace Engine.EntitySystem.LogicSystem
 
 		protected static string Link( string name, string shown, bool clickable )
 		{
-			return clickable ? "<!<!" + name + " a " + shown + "!>!>" : shown;
+			return shown;
 		}
 
 		protected static string Bold( string text, bool clickable )
 		{
-			return clickable ? "<!<!font bold " + text + "!>!>" : text;
+			return text;
 		}
 
 		protected string GetArgumentsText( bool clickable )
@@ -453,8 +452,7 @@ namespace Engine.EntitySystem.LogicSystem
 
 		public override string GetLinkedText( bool clickable )
 		{
-			string shown = Value != null ? Value.ToString() : "null";
-			return ( clickable ? "<!<!value v " + shown + "!>!>" : shown ) + GetDotPathText( clickable );
+			return ( Value != null ? Value.ToString() : "null" ) + GetDotPathText( clickable );
 		}
 	}
 
