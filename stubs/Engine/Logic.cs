@@ -206,24 +206,14 @@ namespace Engine.EntitySystem.LogicSystem
 			return null;
 		}
 
-		protected static string Link( string name, string shown, bool clickable )
-		{
-			return shown;
-		}
-
-		protected static string Bold( string text, bool clickable )
-		{
-			return text;
-		}
-
-		protected string GetArgumentsText( bool clickable )
+		protected string GetArgumentsText()
 		{
 			Type[] types = ParameterTypes;
 			string[] texts = new string[ types.Length ];
 			for( int n = 0; n < types.Length; n++ )
 			{
 				LogicAction argument = GetArgument( n );
-				texts[ n ] = Link( "arg" + n.ToString(), argument != null ? argument.GetLinkedText( false ) : "[" + types[ n ].Name + "]", clickable );
+				texts[ n ] = argument != null ? argument.GetLinkedText( false ) : "[" + types[ n ].Name + "]";
 			}
 			return "( " + string.Join( ", ", texts ) + " )";
 		}
@@ -249,8 +239,8 @@ namespace Engine.EntitySystem.LogicSystem
 			if( dot == null && ( !clickable || GetReturnType() == typeof( void ) ) )
 				return "";
 			if( dot is LogicAssignPropertyAction || dot is LogicAssignVariableAction )
-				return " " + Link( "dot", dot.GetLinkedText( false ), clickable );
-			return Link( "dot", dot != null ? "." + dot.GetLinkedText( false ) : "[.]", clickable );
+				return " " + dot.GetLinkedText( false );
+			return dot != null ? "." + dot.GetLinkedText( false ) : "[.]";
 		}
 	}
 
@@ -295,8 +285,8 @@ namespace Engine.EntitySystem.LogicSystem
 		protected string GetMemberText( bool clickable )
 		{
 			if( MethodName != null )
-				return Bold( MethodName, clickable ) + GetArgumentsText( clickable ) + GetDotPathText( clickable );
-			return Bold( PropertyName, clickable ) + GetDotPathText( clickable );
+				return MethodName + GetArgumentsText() + GetDotPathText( clickable );
+			return PropertyName + GetDotPathText( clickable );
 		}
 	}
 
@@ -356,7 +346,7 @@ namespace Engine.EntitySystem.LogicSystem
 
 		public override string GetLinkedText( bool clickable )
 		{
-			return Bold( VariableName, clickable ) + GetDotPathText( clickable );
+			return VariableName + GetDotPathText( clickable );
 		}
 	}
 
@@ -371,7 +361,7 @@ namespace Engine.EntitySystem.LogicSystem
 
 		public override string GetLinkedText( bool clickable )
 		{
-			return Bold( "GetEntity", clickable ) + GetArgumentsText( clickable ) + GetDotPathText( clickable );
+			return "GetEntity" + GetArgumentsText() + GetDotPathText( clickable );
 		}
 	}
 
@@ -401,7 +391,7 @@ namespace Engine.EntitySystem.LogicSystem
 
 		public override string GetLinkedText( bool clickable )
 		{
-			return Bold( EntityOwnerProperty ? "Owner" : LogicMethod.MethodName + "()", clickable ) + GetDotPathText( clickable );
+			return ( EntityOwnerProperty ? "Owner" : LogicMethod.MethodName + "()" ) + GetDotPathText( clickable );
 		}
 	}
 
@@ -424,7 +414,7 @@ namespace Engine.EntitySystem.LogicSystem
 
 		public override string GetLinkedText( bool clickable )
 		{
-			return ClassName + "." + Bold( MethodName + "()", clickable ) + GetDotPathText( clickable );
+			return ClassName + "." + MethodName + "()" + GetDotPathText( clickable );
 		}
 	}
 
@@ -472,7 +462,7 @@ namespace Engine.EntitySystem.LogicSystem
 
 		public override string GetLinkedText( bool clickable )
 		{
-			return Bold( AsCast ? "as" : "is", clickable ) + " " + ( (LogicAllowCallDotPathAction)Parent ).GetReturnType().Name + GetDotPathText( clickable );
+			return ( AsCast ? "as" : "is" ) + " " + ( (LogicAllowCallDotPathAction)Parent ).GetReturnType().Name + GetDotPathText( clickable );
 		}
 	}
 
@@ -482,7 +472,7 @@ namespace Engine.EntitySystem.LogicSystem
 
 		public override string GetLinkedText( bool clickable )
 		{
-			return Bold( "event", clickable ) + " " + EventName;
+			return "event " + EventName;
 		}
 	}
 
@@ -492,7 +482,7 @@ namespace Engine.EntitySystem.LogicSystem
 
 		public override string GetLinkedText( bool clickable )
 		{
-			return "= " + GetArgumentsText( clickable );
+			return "= " + GetArgumentsText();
 		}
 	}
 
@@ -502,7 +492,7 @@ namespace Engine.EntitySystem.LogicSystem
 
 		public override string GetLinkedText( bool clickable )
 		{
-			return "= " + GetArgumentsText( clickable );
+			return "= " + GetArgumentsText();
 		}
 	}
 
@@ -515,7 +505,7 @@ namespace Engine.EntitySystem.LogicSystem
 
 		public override string GetLinkedText( bool clickable )
 		{
-			return Bold( "return", clickable ) + ( ParameterTypes.Length != 0 ? " " + GetArgumentsText( clickable ) : "" );
+			return "return" + ( ParameterTypes.Length != 0 ? " " + GetArgumentsText() : "" );
 		}
 	}
 
@@ -528,7 +518,7 @@ namespace Engine.EntitySystem.LogicSystem
 
 		public override string GetLinkedText( bool clickable )
 		{
-			return Bold( "local", clickable ) + " " + Link( "type", VariableType.Name, clickable ) + " " + VariableName;
+			return "local " + VariableType.Name + " " + VariableName;
 		}
 	}
 
@@ -554,7 +544,7 @@ namespace Engine.EntitySystem.LogicSystem
 
 		public override string GetLinkedText( bool clickable )
 		{
-			return Bold( "if", clickable ) + " " + GetArgumentsText( clickable );
+			return "if " + GetArgumentsText();
 		}
 	}
 
@@ -563,7 +553,7 @@ namespace Engine.EntitySystem.LogicSystem
 	{
 		public override string GetLinkedText( bool clickable )
 		{
-			return Bold( "while", clickable ) + " " + GetArgumentsText( clickable );
+			return "while " + GetArgumentsText();
 		}
 	}
 
