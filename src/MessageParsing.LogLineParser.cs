@@ -20,9 +20,10 @@ namespace MessageParsing
                     int end = text.IndexOf(TextCodec.DecodeBase64Unicode("IQA+ACEAPgA="), position);
                     int firstSpace = text.IndexOf(' ', position + 1 + 3);
                     int secondSpace = text.IndexOf(' ', firstSpace + 1);
-                    if (end == -1 || firstSpace == -1 || secondSpace == -1)
+                    if (end == -1 || firstSpace == -1 || secondSpace == -1 || secondSpace > end)
                     {
                         Engine.Log.Fatal(TextCodec.DecodeBase64Unicode("VQBwAGQAYQB0AGUAQwB1AHIAcgBlAG4AdABBAGMAdABpAG8AbgBEAGEAdABhADoAIABJAG4AdgBhAGwAaQBkACAAbABpAG4AawBlAGQAVABlAHgAdAA="));
+                        return;
                     }
                     string name = text.Substring(position + 1 + 3, firstSpace - position - 1 - 3);
                     string argument = text.Substring(firstSpace + 1, secondSpace - firstSpace - 1);

@@ -59,6 +59,13 @@ namespace MapEditor.Tests
 		}
 
 		[Fact]
+		public void LinkedTextWithNoSpacesBeforeTheClosingMarkerIsRefusedAsInvalid()
+		{
+			string linkedText = "<!<!x" + TextCodec.DecodeBase64Unicode("IQA+ACEAPgA=") + " a b";
+			Assert.Throws<InvalidOperationException>( () => MessageParsing.LogLineParser.Parse( linkedText, delegate { } ) );
+		}
+
+		[Fact]
 		public void TypeSelectorOrdersBasicTypesFirstThenByNameAndLeavesOutStaticClasses()
 		{
 			using( ComboBox comboBox = new ComboBox() )
