@@ -666,6 +666,7 @@ namespace LogicActionEditor
 					//events
 					{
 						var systemClass = Engine.EntitySystem.LogicSystem.LogicSystemClasses.Instance.GetByName(returnType.Name);
+						if (systemClass != null)
 						foreach (System.Reflection.EventInfo eventInfo in systemClass.ClassType.GetEvents())
 						{
 							Engine.LogicSystemBrowsableAttribute[] attributes = (Engine.LogicSystemBrowsableAttribute[])eventInfo.GetCustomAttributes(typeof(Engine.LogicSystemBrowsableAttribute), true);
@@ -1031,6 +1032,8 @@ namespace LogicActionEditor
 			{
 				this.components.Dispose();
 			}
+			if (disposing)
+				this.selectedNodeFont.Dispose();
 			base.Dispose(disposing);
 		}
 
