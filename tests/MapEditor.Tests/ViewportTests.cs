@@ -51,7 +51,7 @@ namespace MapEditor.Tests
 				}
 
 				Gizmo.Instance.Mode = Gizmo.Modes.Translate;
-				KeyDown( viewport, Keys.Y );
+				KeyDown( viewport, Keys.R );
 				Assert.Equal( Gizmo.Modes.Rotate, Gizmo.Instance.Mode );
 
 				MapEditorInterface.Instance.FunctionalityArea = new HeightmapTerrainArea( Editor.Find<HeightmapTerrain>( e => true ) );
@@ -63,8 +63,8 @@ namespace MapEditor.Tests
 
 		[Theory]
 		[InlineData( EKeys.T, Gizmo.Modes.Translate )]
-		[InlineData( EKeys.R, Gizmo.Modes.View )]
-		[InlineData( EKeys.Y, Gizmo.Modes.Rotate )]
+		[InlineData( EKeys.R, Gizmo.Modes.Rotate )]
+		[InlineData( EKeys.Y, Gizmo.Modes.View )]
 		[InlineData( EKeys.U, Gizmo.Modes.Scale )]
 		public void ShortcutSetsTheMode( EKeys key, object mode )
 		{

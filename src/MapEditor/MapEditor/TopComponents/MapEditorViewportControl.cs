@@ -61,10 +61,10 @@ namespace EditorGizmoMenus
 					EditorBase.Gizmo.Instance.Mode = EditorBase.Gizmo.Modes.Translate;
 					return true;
 				case EKeys.R:
-					EditorBase.Gizmo.Instance.Mode = EditorBase.Gizmo.Modes.View;
+					EditorBase.Gizmo.Instance.Mode = EditorBase.Gizmo.Modes.Rotate;
 					return true;
 				case EKeys.Y:
-					EditorBase.Gizmo.Instance.Mode = EditorBase.Gizmo.Modes.Rotate;
+					EditorBase.Gizmo.Instance.Mode = EditorBase.Gizmo.Modes.View;
 					return true;
 				case EKeys.U:
 					EditorBase.Gizmo.Instance.Mode = EditorBase.Gizmo.Modes.Scale;
