@@ -87,6 +87,8 @@ namespace MapEditor
 		{
 			base.OnDestroy();
 
+			OnMouseOperationCompleted();
+
 			if( !paintLayersRectangle.IsCleared() )
 			{
 				hc.UpdateCollision( paintLayersRectangle );
