@@ -51,9 +51,11 @@ namespace EditorDialogs
             EditorBase.ChooseResourceForm chooseResourceForm = new EditorBase.ChooseResourceForm(resourceType, false, predicate, "");
             if (chooseResourceForm.ShowDialog() != DialogResult.OK)
             {
+                chooseResourceForm.Dispose();
                 return;
             }
             selectedType = Engine.EntitySystem.EntityTypes.Instance.FindByFilePath(chooseResourceForm.FilePath);
+            chooseResourceForm.Dispose();
             newTypeLabel.Text = selectedType.ToString();
         }
         public Engine.EntitySystem.EntityType GetSelectedType()

@@ -24,6 +24,8 @@ namespace EditorControls
 				form.Controls.Add( control );
 				form.Controls.Add( ok );
 				form.AcceptButton = ok;
+				form.KeyPreview = true;
+				form.KeyDown += delegate( object sender, KeyEventArgs e ) { if( e.KeyCode == Keys.Escape ) form.Close(); };
 				if( form.ShowDialog( Form.ActiveForm ) != DialogResult.OK )
 					return false;
 				value = control.GetSelectedValue();

@@ -205,6 +205,8 @@ namespace EntityPicker
 			}
 
 			treeViewEntities.EndUpdate();
+
+			buttonOk.Enabled = treeViewEntities.SelectedNode != null;
 		}
 
 		public Entity GetSelectedEntity()
