@@ -37,7 +37,14 @@ namespace MainWindowNamespace
 		protected override void Dispose( bool disposing )
 		{
 			if( disposing )
+			{
 				timer.Dispose();
+				contextMenu.Dispose();
+				if( terrain != null )
+					terrain.GeometryChanged -= OnTerrainGeometryChanged;
+				if( terrainBitmap != null )
+					terrainBitmap.Dispose();
+			}
 			base.Dispose( disposing );
 		}
 
