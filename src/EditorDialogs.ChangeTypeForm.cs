@@ -48,14 +48,14 @@ namespace EditorDialogs
                 filter.TargetType = classInfo.TypeClassType;
             }
             Predicate<string> predicate = filter.Matches;
-            EditorBase.ChooseResourceForm chooseResourceForm = new EditorBase.ChooseResourceForm(resourceType, false, predicate, "");
-            if (chooseResourceForm.ShowDialog() != DialogResult.OK)
+            using (EditorBase.ChooseResourceForm chooseResourceForm = new EditorBase.ChooseResourceForm(resourceType, false, predicate, ""))
             {
-                chooseResourceForm.Dispose();
-                return;
+                if (chooseResourceForm.ShowDialog() != DialogResult.OK)
+                {
+                    return;
+                }
+                selectedType = Engine.EntitySystem.EntityTypes.Instance.FindByFilePath(chooseResourceForm.FilePath);
             }
-            selectedType = Engine.EntitySystem.EntityTypes.Instance.FindByFilePath(chooseResourceForm.FilePath);
-            chooseResourceForm.Dispose();
             newTypeLabel.Text = selectedType.ToString();
         }
         public Engine.EntitySystem.EntityType GetSelectedType()
