@@ -4,7 +4,7 @@ using Engine.MathEx;
 using Engine.Utils;
 using MainWindowNamespace;
 
-namespace qX8LPtOV1ENXh35KO89
+namespace DecorativeUndo
 {
 	internal class PlacementUndoAction : UndoSystem.Action
 	{

@@ -8,7 +8,6 @@ using Engine.PhysicsSystem;
 using Engine.Utils;
 using DecorativeUndo;
 using MainWindowNamespace;
-using qX8LPtOV1ENXh35KO89;
 
 namespace App.MapDecorating
 {
