@@ -133,7 +133,7 @@ namespace MapEditor
 			return base.OnKeyDown( e );
 		}
 
-		void DebugRenderOuterRadius( Camera camera, Vec2 center, float radius, ColorValue color )
+		void DebugRenderCircle( Camera camera, Vec2 center, float radius, ColorValue color )
 		{
 			camera.DebugGeometry.Color = color;
 
@@ -150,7 +150,7 @@ namespace MapEditor
 			}
 		}
 
-		void DebugRenderLine2( Camera camera, Vec2 p1, Vec2 p2, float stepSize, ColorValue color )
+		void DebugRenderLine( Camera camera, Vec2 p1, Vec2 p2, float stepSize, ColorValue color )
 		{
 			camera.DebugGeometry.Color = color;
 
@@ -160,7 +160,7 @@ namespace MapEditor
 			Vec3 prevPos = Vec3.Zero;
 			for( int n = 0; n <= stepSize; n++ )
 			{
-				Vec3 pos = new Vec3( p1.X + dir.X * ( ( (float)n / (float)stepSize ) * dirLength ), p1.Y + dir.Y * ( ( (float)n / (float)stepSize ) * dirLength ), 0 );
+				Vec3 pos = new Vec3( p1.X + dir.X * ( ( n / stepSize ) * dirLength ), p1.Y + dir.Y * ( ( n / stepSize ) * dirLength ), 0 );
 				pos.Z = hc.GetHeight( pos.ToVec2() );
 
 				if( n != 0 )
@@ -170,14 +170,14 @@ namespace MapEditor
 			}
 		}
 
-		void DebugRender( Camera camera, Vec2 center, float radius, ColorValue color )
+		void DebugRenderSquare( Camera camera, Vec2 center, float radius, ColorValue color )
 		{
 			int count = (int)( radius * 2 );
 
-			DebugRenderLine2( camera, center + new Vec2( -radius, -radius ), center + new Vec2( -radius, radius ), count, color );
-			DebugRenderLine2( camera, center + new Vec2( -radius, radius ), center + new Vec2( radius, radius ), count, color );
-			DebugRenderLine2( camera, center + new Vec2( radius, radius ), center + new Vec2( radius, -radius ), count, color );
-			DebugRenderLine2( camera, center + new Vec2( radius, -radius ), center + new Vec2( -radius, -radius ), count, color );
+			DebugRenderLine( camera, center + new Vec2( -radius, -radius ), center + new Vec2( -radius, radius ), count, color );
+			DebugRenderLine( camera, center + new Vec2( -radius, radius ), center + new Vec2( radius, radius ), count, color );
+			DebugRenderLine( camera, center + new Vec2( radius, radius ), center + new Vec2( radius, -radius ), count, color );
+			DebugRenderLine( camera, center + new Vec2( radius, -radius ), center + new Vec2( -radius, -radius ), count, color );
 		}
 
 		protected override void OnRender( Camera camera )
@@ -186,7 +186,7 @@ namespace MapEditor
 
 			//tool render
 			{
-				CorrentCurrentLayerIndex();
+				CorrectCurrentLayerIndex();
 				if( EnabledModifyGeometry() || currentLayerIndex > 0 )
 				{
 					if( GetMouseInWorld( out Vec3 pos ) )
@@ -194,12 +194,12 @@ namespace MapEditor
 						switch( toolShapeType )
 						{
 						case ToolShapeTypes.Circle:
-							DebugRenderOuterRadius( camera, pos.ToVec2(), toolOuterRadius, new ColorValue( 1, 0, 0 ) );
-							DebugRenderOuterRadius( camera, pos.ToVec2(), toolInnerRadius, new ColorValue( 1, 1, 0, 1 ) );
+							DebugRenderCircle( camera, pos.ToVec2(), toolOuterRadius, new ColorValue( 1, 0, 0 ) );
+							DebugRenderCircle( camera, pos.ToVec2(), toolInnerRadius, new ColorValue( 1, 1, 0, 1 ) );
 							break;
 						case ToolShapeTypes.Square:
-							DebugRender( camera, pos.ToVec2(), toolOuterRadius, new ColorValue( 1, 0, 0 ) );
-							DebugRender( camera, pos.ToVec2(), toolInnerRadius, new ColorValue( 1, 1, 0 ) );
+							DebugRenderSquare( camera, pos.ToVec2(), toolOuterRadius, new ColorValue( 1, 0, 0 ) );
+							DebugRenderSquare( camera, pos.ToVec2(), toolInnerRadius, new ColorValue( 1, 1, 0 ) );
 							break;
 						}
 					}
@@ -233,7 +233,7 @@ namespace MapEditor
 					//flatten mask value
 					if( toolType == ToolTypes.Paint_Flatten )
 					{
-						CorrentCurrentLayerIndex();
+						CorrectCurrentLayerIndex();
 						if( currentLayerIndex > 0 )
 						{
 							Vec2i maskIndex = hc.GetMaskIndexByPosition( mouseDownPosition.ToVec2() );
@@ -345,7 +345,7 @@ namespace MapEditor
 							radius = delta2.Length();
 						}
 						else
-							radius = (float)Math.Max( Math.Abs( itemPos.X - pos.X ), Math.Abs( itemPos.Y - pos.Y ) );
+							radius = Math.Max( Math.Abs( itemPos.X - pos.X ), Math.Abs( itemPos.Y - pos.Y ) );
 
 						//find multiplier
 						if( radius >= toolOuterRadius )
@@ -442,7 +442,7 @@ namespace MapEditor
 
 		void ModifyMaskTick( float delta )
 		{
-			CorrentCurrentLayerIndex();
+			CorrectCurrentLayerIndex();
 			if( currentLayerIndex <= 0 )
 				return;
 			var layer = hc.Layers[ currentLayerIndex ];
@@ -480,7 +480,7 @@ namespace MapEditor
 							radius = delta2.Length();
 						}
 						else
-							radius = (float)Math.Max( Math.Abs( itemPos.X - pos.X ), Math.Abs( itemPos.Y - pos.Y ) );
+							radius = Math.Max( Math.Abs( itemPos.X - pos.X ), Math.Abs( itemPos.Y - pos.Y ) );
 
 						//find multiplier
 						if( radius >= toolOuterRadius )
@@ -578,7 +578,7 @@ namespace MapEditor
 			}
 		}
 
-		public void CorrentCurrentLayerIndex()
+		public void CorrectCurrentLayerIndex()
 		{
 			if( currentLayerIndex >= hc.Layers.Count )
 				currentLayerIndex = hc.Layers.Count - 1;

@@ -31,7 +31,7 @@ namespace HeightmapEditor
 				delegate( float value ) { HeightmapTerrainArea.toolInnerRadius = value; } );
 			AddNumber( TextCodec.DecodeBase64Unicode( "UwB0AHIAZQBuAGcAdABoAA==" ), HeightmapTerrainArea.toolStrength,//"Strength"
 				delegate( float value ) { HeightmapTerrainArea.toolStrength = value; } );
-			area.CorrentCurrentLayerIndex();
+			area.CorrectCurrentLayerIndex();
 			AddComboBox( TextCodec.DecodeBase64Unicode( "TABhAHkAZQByAA==" ),//"Layer"
 				area.Terrain.Layers.Select( layer => layer.Name ).ToArray(), HeightmapTerrainArea.currentLayerIndex,
 				delegate( int index ) { HeightmapTerrainArea.currentLayerIndex = index; } );
