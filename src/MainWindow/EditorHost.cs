@@ -202,7 +202,7 @@ namespace MainWindowNamespace
 		{
 			DecorativeObjectType type = ChooseDecorativeType( TextCodec.DecodeBase64Unicode("UgBlAG0AbwB2AGUAIABJAHQAZQBtAHMAIABvAGYAIABUAHkAcABlAA==") );//"Remove Items of Type"
 			if( type != null )
-				App.MapDecorating.DecorativePlacement.CommitTypeChanges( type );
+				App.MapDecorating.DecorativePlacement.RemoveItemsOfType( type );
 		}
 
 		void UpdateItemsPositions()

@@ -81,7 +81,7 @@ namespace MapEditor.Tests
 				DecorativeObjectType stone = Type( "Stone" );
 				List<string> before = Items( stone );
 
-				DecorativePlacement.CommitTypeChanges( stone );
+				DecorativePlacement.RemoveItemsOfType( stone );
 				Assert.Empty( Items( stone ) );
 				UndoSystem.Instance.Undo();
 				Assert.Equal( before, Items( stone ) );

@@ -40,29 +40,29 @@ namespace App.MapDecorating
 			else
 				types = DecorativeObjectManager.Instance._GetUsingTypes();
 
-			List<DecorativeObjectsChange.ObjectTypeChanges> newItems = new List<DecorativeObjectsChange.ObjectTypeChanges>();
+			List<DecorativeObjectsChange.ObjectTypeChanges> changes = new List<DecorativeObjectsChange.ObjectTypeChanges>();
 
-			foreach( DecorativeObjectType type2 in types )
+			foreach( DecorativeObjectType itemType in types )
 			{
-				DecorativeObjectsChange.ObjectTypeChanges typeChanges = new DecorativeObjectsChange.ObjectTypeChanges( type2 );
+				DecorativeObjectsChange.ObjectTypeChanges typeChanges = new DecorativeObjectsChange.ObjectTypeChanges( itemType );
 
-				Bounds bounds2;
+				Bounds itemBounds;
 				if( !bounds.IsCleared() )
-					bounds2 = new Bounds( new Vec3( bounds.Minimum.X, bounds.Minimum.Y, -100000 ), new Vec3( bounds.Maximum.X, bounds.Maximum.Y, 100000 ) );
+					itemBounds = new Bounds( new Vec3( bounds.Minimum.X, bounds.Minimum.Y, -100000 ), new Vec3( bounds.Maximum.X, bounds.Maximum.Y, 100000 ) );
 				else
-					bounds2 = Bounds.Cleared;
+					itemBounds = Bounds.Cleared;
 
 				{
 					List<List<PlacedInstance>> chunks = new List<List<PlacedInstance>>( 128 );
 					List<PlacedInstance> currentChunk = null;
-					DecorativeObjectManager.Instance._GetItems( type2, bounds2, delegate( Vec3 position2, ushort rotation, byte meshIndex )
+					DecorativeObjectManager.Instance._GetItems( itemType, itemBounds, delegate( Vec3 position, ushort rotation, byte meshIndex )
 					{
 						if( currentChunk == null || currentChunk.Count > 2048 )
 						{
 							currentChunk = listItemDataAllocator.Alloc();
 							chunks.Add( currentChunk );
 						}
-						currentChunk.Add( new PlacedInstance( position2, rotation, meshIndex ) );
+						currentChunk.Add( new PlacedInstance( position, rotation, meshIndex ) );
 					} );
 
 					foreach( List<PlacedInstance> list in chunks )
@@ -80,7 +80,7 @@ namespace App.MapDecorating
 
 								ushort newRotation;
 								byte newMeshIndex;
-								DecorativeObjectManager.Instance._UpdateItem( type2, data.Position, newPosition, data.Rotation, data.MeshIndex, out newRotation, out newMeshIndex );
+								DecorativeObjectManager.Instance._UpdateItem( itemType, data.Position, newPosition, data.Rotation, data.MeshIndex, out newRotation, out newMeshIndex );
 
 								typeChanges.AddChange( newPosition, data.Position, newRotation, newMeshIndex );
 							}
@@ -92,14 +92,14 @@ namespace App.MapDecorating
 
 				{
 					if( typeChanges.Batches.Count != 0 )
-						newItems.Add( typeChanges );
+						changes.Add( typeChanges );
 				}
 			}
 
 
-			if( newItems.Count != 0 )
+			if( changes.Count != 0 )
 			{
-				DecorativeObjectsChange action = new DecorativeObjectsChange( newItems );
+				DecorativeObjectsChange action = new DecorativeObjectsChange( changes );
 				UndoSystem.Instance.CommitAction( action );
 
 				EditorHost.Instance().InvalidateMapModifiedLightingUndoneIgnored( true );
@@ -108,8 +108,8 @@ namespace App.MapDecorating
 
 		public static void RandomizeTypeMeshes( DecorativeObjectType type )
 		{
-			List<DecorativeObjectsChange.ObjectTypeChanges> newItems = new List<DecorativeObjectsChange.ObjectTypeChanges>();
-			newItems.Add( new DecorativeObjectsChange.ObjectTypeChanges( type ) );
+			List<DecorativeObjectsChange.ObjectTypeChanges> changes = new List<DecorativeObjectsChange.ObjectTypeChanges>();
+			changes.Add( new DecorativeObjectsChange.ObjectTypeChanges( type ) );
 
 			List<List<PlacedInstance>> chunks = new List<List<PlacedInstance>>( 128 );
 
@@ -137,7 +137,7 @@ namespace App.MapDecorating
 						byte newMeshIndex2;
 						DecorativeObjectManager.Instance._UpdateItem( type, data.Position, data.Position, data.Rotation, newMeshIndex, out newRotation, out newMeshIndex2 );
 
-						newItems[ 0 ].AddChange( data.Position, data.Position, newRotation, newMeshIndex2 );
+						changes[ 0 ].AddChange( data.Position, data.Position, newRotation, newMeshIndex2 );
 					}
 				}
 
@@ -145,9 +145,9 @@ namespace App.MapDecorating
 			}
 
 			{
-				if( newItems[ 0 ].Batches.Count != 0 )
+				if( changes[ 0 ].Batches.Count != 0 )
 				{
-					DecorativeObjectsChange action = new DecorativeObjectsChange( newItems );
+					DecorativeObjectsChange action = new DecorativeObjectsChange( changes );
 					UndoSystem.Instance.CommitAction( action );
 
 					EditorHost.Instance().InvalidateMapModifiedLightingUndoneIgnored( true );
@@ -201,8 +201,8 @@ namespace App.MapDecorating
 		{
 			//collect all probability
 			float probabilitys = 0;
-			foreach( DecorativeObjectType.Item item2 in type.Items )
-				probabilitys += item2.Probability;
+			foreach( DecorativeObjectType.Item item in type.Items )
+				probabilitys += item.Probability;
 
 			float r = World.Instance.Random.NextFloat() * probabilitys;
 
@@ -220,15 +220,15 @@ namespace App.MapDecorating
 			return (byte)retIndex;
 		}
 
-		public static void CommitTypeChanges( DecorativeObjectType type )
+		public static void RemoveItemsOfType( DecorativeObjectType type )
 		{
 			List<PlacementUndoAction.ItemChange> changes = new List<PlacementUndoAction.ItemChange>();
-			PlacementUndoAction.ItemChange Target = new PlacementUndoAction.ItemChange( type );
-			changes.Add( Target );
+			PlacementUndoAction.ItemChange change = new PlacementUndoAction.ItemChange( type );
+			changes.Add( change );
 
 			DecorativeObjectManager.Instance._GetItems( type, Bounds.Cleared, delegate( Vec3 position, ushort rotation, byte meshIndex )
 			{
-				Target.AddItem( position, rotation, meshIndex );
+				change.AddItem( position, rotation, meshIndex );
 			} );
 
 			PlacementUndoAction action = new PlacementUndoAction( changes, false );
