@@ -5,7 +5,7 @@ namespace EntityUndo
 		private Engine.EntitySystem.Entity[] entities;
 		private bool created;
 
-		private System.Collections.Generic.List<EntityCreateDeleteAction.PropertyLink> propertyLinks = new System.Collections.Generic.List<EntityCreateDeleteAction.PropertyLink>();
+		private System.Collections.Generic.List<PropertyLink> propertyLinks = new System.Collections.Generic.List<PropertyLink>();
 
 
 		public EntityCreateDeleteAction( Engine.EntitySystem.Entity[] entities, bool create )
@@ -21,16 +21,11 @@ namespace EntityUndo
 
 		private void IncludeEntities()
 		{
-			using( System.Collections.Generic.List<EntityCreateDeleteAction.PropertyLink>.Enumerator enumerator = propertyLinks.GetEnumerator() )
+			foreach( PropertyLink link in propertyLinks )
 			{
-				while( enumerator.MoveNext() )
-				{
-					EntityCreateDeleteAction.PropertyLink link = enumerator.Current;
-					link.Property.SetValue( link.Target, link.Value, null );
-				}
+				link.Property.SetValue( link.Target, link.Value, null );
 			}
-			Engine.EntitySystem.Entity[] array = entities;
-			foreach( Engine.EntitySystem.Entity entity in array )
+			foreach( Engine.EntitySystem.Entity entity in entities )
 			{
 				entity._EditorIncludeToWorld();
 				MainWindowNamespace.EditorHost.Instance().EntitiesView().AddEntity( entity );
@@ -52,8 +47,7 @@ namespace EntityUndo
 					{
 						continue;
 					}
-					System.Reflection.PropertyInfo[] properties = owner.GetType().GetProperties();
-					foreach( System.Reflection.PropertyInfo property in properties )
+					foreach( System.Reflection.PropertyInfo property in owner.GetType().GetProperties() )
 					{
 						if( !property.CanWrite || !typeof(Engine.EntitySystem.Entity).IsAssignableFrom( property.PropertyType ) || !MainWindowNamespace.EditorHost.IsEntityReferenceProperty( property ) )
 						{
@@ -64,7 +58,7 @@ namespace EntityUndo
 						{
 							continue;
 						}
-						EntityCreateDeleteAction.PropertyLink link = new EntityCreateDeleteAction.PropertyLink();
+						PropertyLink link = new PropertyLink();
 						link.Target = owner;
 						link.Property = property;
 						link.Value = value;
@@ -73,34 +67,28 @@ namespace EntityUndo
 					}
 				}
 			}
-			using( System.Collections.Generic.List<Engine.EntitySystem.EntityExtendedProperties>.Enumerator enumerator = ( (WorldImpls.EntitySystemWorldImpl)Engine.EntitySystem.EntitySystemWorld.Instance ).ExtendedPropertiesList.GetEnumerator() )
+			foreach( Engine.EntitySystem.EntityExtendedProperties extendedProperties in ( (WorldImpls.EntitySystemWorldImpl)Engine.EntitySystem.EntitySystemWorld.Instance ).ExtendedPropertiesList )
 			{
-				while( enumerator.MoveNext() )
+				foreach( System.Reflection.PropertyInfo property in extendedProperties.GetType().GetProperties() )
 				{
-					Engine.EntitySystem.EntityExtendedProperties extendedProperties = enumerator.Current;
-					System.Reflection.PropertyInfo[] properties = extendedProperties.GetType().GetProperties();
-					foreach( System.Reflection.PropertyInfo property in properties )
+					if( !property.CanWrite || !typeof(Engine.EntitySystem.Entity).IsAssignableFrom( property.PropertyType ) || !MainWindowNamespace.EditorHost.IsEntityReferenceProperty( property ) )
 					{
-						if( !property.CanWrite || !typeof(Engine.EntitySystem.Entity).IsAssignableFrom( property.PropertyType ) || !MainWindowNamespace.EditorHost.IsEntityReferenceProperty( property ) )
-						{
-							continue;
-						}
-						Engine.EntitySystem.Entity value = (Engine.EntitySystem.Entity)property.GetValue( extendedProperties, null );
-						if( value == null || System.Array.IndexOf( entities, value ) == -1 )
-						{
-							continue;
-						}
-						EntityCreateDeleteAction.PropertyLink link = new EntityCreateDeleteAction.PropertyLink();
-						link.Target = extendedProperties;
-						link.Property = property;
-						link.Value = value;
-						propertyLinks.Add( link );
-						property.SetValue( extendedProperties, null, null );
+						continue;
 					}
+					Engine.EntitySystem.Entity value = (Engine.EntitySystem.Entity)property.GetValue( extendedProperties, null );
+					if( value == null || System.Array.IndexOf( entities, value ) == -1 )
+					{
+						continue;
+					}
+					PropertyLink link = new PropertyLink();
+					link.Target = extendedProperties;
+					link.Property = property;
+					link.Value = value;
+					propertyLinks.Add( link );
+					property.SetValue( extendedProperties, null, null );
 				}
 			}
-			Engine.EntitySystem.Entity[] array = entities;
-			foreach( Engine.EntitySystem.Entity entity in array )
+			foreach( Engine.EntitySystem.Entity entity in entities )
 			{
 				if( MapEditing.MapEditorController.Instance() != null && MapEditing.MapEditorController.Instance().SelectedEntities().Contains( entity ) )
 				{
@@ -142,8 +130,7 @@ namespace EntityUndo
 		{
 			if( !created )
 			{
-				Engine.EntitySystem.Entity[] array = entities;
-				foreach( Engine.EntitySystem.Entity entity in array )
+				foreach( Engine.EntitySystem.Entity entity in entities )
 				{
 					entity.Name = Engine.EntitySystem.Entities.Instance.GetUniqueName( TextCodec.DecodeBase64Unicode("XwBGAGkAeABVAG4AZABvAEQAZQBsAGUAdABlAA==") );
 					entity._EditorIncludeToWorld();
