@@ -605,9 +605,9 @@ namespace LogicActionEditor
 								if (!methodInfo.IsStatic)
 								{
 									string text = classItem.GetMethodDisplayText(methodInfo, true);
-									var node2 = new System.Windows.Forms.TreeNode(text, 2, 2);
-									node2.Tag = methodInfo;
-									this.treeViewActions.Nodes.Add(node2);
+									var methodNode = new System.Windows.Forms.TreeNode(text, 2, 2);
+									methodNode.Tag = methodInfo;
+									this.treeViewActions.Nodes.Add(methodNode);
 
 									if (this.actionInstance is Engine.EntitySystem.LogicSystem.LogicCallNonStaticMethodAction)
 									{
@@ -616,10 +616,10 @@ namespace LogicActionEditor
 										{
 											if (classItem.GetMethod(process.MethodName, process.ParameterTypeNames, false) == methodInfo)
 											{
-												this.treeViewActions.SelectedNode = node2;
-												EditorBase.TreeViewUtils.ExpandAllPathToNode(node2);
-												node2.NodeFont = this.selectedNodeFont;
-												this.selectedNodeFontNode = node2;
+												this.treeViewActions.SelectedNode = methodNode;
+												EditorBase.TreeViewUtils.ExpandAllPathToNode(methodNode);
+												methodNode.NodeFont = this.selectedNodeFont;
+												this.selectedNodeFontNode = methodNode;
 											}
 										}
 									}
@@ -641,9 +641,9 @@ namespace LogicActionEditor
 									continue;
 
 								string text = classItem.GetPropertyDisplayText(propertyInfo, true);
-								var node2 = new System.Windows.Forms.TreeNode(text, 12, 12);
-								node2.Tag = propertyInfo;
-								this.treeViewActions.Nodes.Add(node2);
+								var propertyNode = new System.Windows.Forms.TreeNode(text, 12, 12);
+								propertyNode.Tag = propertyInfo;
+								this.treeViewActions.Nodes.Add(propertyNode);
 
 								if (this.actionInstance is Engine.EntitySystem.LogicSystem.LogicCallNonStaticMethodAction)
 								{
@@ -651,10 +651,10 @@ namespace LogicActionEditor
 									if (!string.IsNullOrEmpty(process.PropertyName) &&
 										classItem.GetProperty(process.PropertyName, process.ParameterTypeNames, false) == propertyInfo)
 									{
-										this.treeViewActions.SelectedNode = node2;
-										EditorBase.TreeViewUtils.ExpandAllPathToNode(node2);
-										node2.NodeFont = this.selectedNodeFont;
-										this.selectedNodeFontNode = node2;
+										this.treeViewActions.SelectedNode = propertyNode;
+										EditorBase.TreeViewUtils.ExpandAllPathToNode(propertyNode);
+										propertyNode.NodeFont = this.selectedNodeFont;
+										this.selectedNodeFontNode = propertyNode;
 									}
 								}
 							}
@@ -724,7 +724,7 @@ namespace LogicActionEditor
 			}
 		}
 
-		private void richTextBoxInfo_LinkClicked(object sender, System.Windows.Forms.LinkClickedEventArgs e)
+		private void richTextBoxActionData_LinkClicked(object sender, System.Windows.Forms.LinkClickedEventArgs e)
 		{
 			if (this.actionInstance == null)
 				return;
@@ -753,11 +753,11 @@ namespace LogicActionEditor
 		{
 			if (e.Button == System.Windows.Forms.MouseButtons.Left)
 			{
-				System.Windows.Forms.TreeNode node2 = this.treeViewActions.GetNodeAt(e.Location);
-				if (node2 != null)
+				System.Windows.Forms.TreeNode node = this.treeViewActions.GetNodeAt(e.Location);
+				if (node != null)
 				{
-					if (node2 == this.treeViewActions.SelectedNode)
-						acceptButton_Click();
+					if (node == this.treeViewActions.SelectedNode)
+						ChooseSelectedNode();
 				}
 			}
 		}
@@ -769,12 +769,12 @@ namespace LogicActionEditor
 				if (this.treeViewActions.SelectedNode != null)
 				{
 					this.ignoreNextClose = true;
-					acceptButton_Click();
+					ChooseSelectedNode();
 				}
 			}
 		}
 
-		void acceptButton_Click()
+		void ChooseSelectedNode()
 		{
 			System.Windows.Forms.TreeNode selectedNode = this.treeViewActions.SelectedNode;
 			object tag = selectedNode.Tag;
@@ -1007,7 +1007,7 @@ namespace LogicActionEditor
 			RefreshDetails();
 		}
 
-		private void FormWithOpenFile_Load(object sender, System.EventArgs e)
+		private void ActionEditorForm_Load(object sender, System.EventArgs e)
 		{
 			this.treeViewActions.BeginUpdate();
 			this.treeViewActions.EndUpdate();
@@ -1111,7 +1111,7 @@ namespace LogicActionEditor
 			this.richTextBoxActionData.Size = new System.Drawing.Size(336, 446);
 			this.richTextBoxActionData.TabIndex = 1;
 			this.richTextBoxActionData.Text = "";
-			this.richTextBoxActionData.LinkClicked += new System.Windows.Forms.LinkClickedEventHandler(this.richTextBoxInfo_LinkClicked);
+			this.richTextBoxActionData.LinkClicked += new System.Windows.Forms.LinkClickedEventHandler(this.richTextBoxActionData_LinkClicked);
 			// 
 			// buttonOK
 			// 
@@ -1171,7 +1171,7 @@ namespace LogicActionEditor
 			this.Name = TextCodec.DecodeBase64Unicode("");
 			this.StartPosition = System.Windows.Forms.FormStartPosition.Manual;
 			this.Text = TextCodec.DecodeBase64Unicode("");
-			this.Load += new System.EventHandler(this.FormWithOpenFile_Load);
+			this.Load += new System.EventHandler(this.ActionEditorForm_Load);
 			this.ResumeLayout(false);
 
 		}
