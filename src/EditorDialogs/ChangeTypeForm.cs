@@ -47,8 +47,7 @@ namespace EditorDialogs
             {
                 filter.TargetType = classInfo.TypeClassType;
             }
-            Predicate<string> predicate = filter.Matches;
-            using (EditorBase.ChooseResourceForm chooseResourceForm = new EditorBase.ChooseResourceForm(resourceType, false, predicate, ""))
+            using (EditorBase.ChooseResourceForm chooseResourceForm = new EditorBase.ChooseResourceForm(resourceType, false, filter.Matches, ""))
             {
                 if (chooseResourceForm.ShowDialog() != DialogResult.OK)
                 {

@@ -66,7 +66,7 @@ namespace LogicClassDialogs
 			foreach( EntityTypes.ClassInfo info in EntityTypes.Instance.Classes )
 			{
 				bool browsable = true;
-				foreach( LogicSystemBrowsableAttribute a in (LogicSystemBrowsableAttribute[])info.EntityClassType.GetCustomAttributes(
+				foreach( LogicSystemBrowsableAttribute a in info.EntityClassType.GetCustomAttributes(
 					typeof( LogicSystemBrowsableAttribute ), true ) )
 				{
 					if( !a.Browsable )
