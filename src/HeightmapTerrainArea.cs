@@ -53,7 +53,7 @@ namespace MapEditor
 			Paint_Flatten,
 		}
 
-		HeightmapTerrain hc;
+		HeightmapTerrain terrain;
 		HeightmapTerrainForm form;
 
 		bool mouseOperationEnabled;
@@ -77,7 +77,7 @@ namespace MapEditor
 				toolInnerRadius = toolOuterRadius;
 			MathFunctions.Clamp( ref toolStrength, 1.0f, 100 );
 
-			hc = terrain;
+			this.terrain = terrain;
 
 			form = new HeightmapTerrainForm( this );
 			form.Open();
@@ -91,14 +91,14 @@ namespace MapEditor
 
 			if( !paintLayersRectangle.IsCleared() )
 			{
-				hc.UpdateCollision( paintLayersRectangle );
+				terrain.UpdateCollision( paintLayersRectangle );
 
 				Vec2i mn = paintLayersRectangle.Minimum - new Vec2i( 2, 2 );
 				Vec2i mx = paintLayersRectangle.Maximum + new Vec2i( 2, 2 );
-				hc.ClampCellIndex( ref mn );
-				hc.ClampCellIndex( ref mx );
+				terrain.ClampCellIndex( ref mn );
+				terrain.ClampCellIndex( ref mx );
 
-				Rect positionRect = new Rect( hc.GetPositionXY( mn ), hc.GetPositionXY( mx ) );
+				Rect positionRect = new Rect( terrain.GetPositionXY( mn ), terrain.GetPositionXY( mx ) );
 
 				if( MapEditorController.Instance() != null )
 					MapEditorController.Instance().AlignObjectsInRect( positionRect );
@@ -118,7 +118,7 @@ namespace MapEditor
 
 		public HeightmapTerrain Terrain
 		{
-			get { return hc; }
+			get { return terrain; }
 		}
 
 		protected override bool OnKeyDown( Engine.KeyEvent e )
@@ -141,7 +141,7 @@ namespace MapEditor
 			for( float a = 0; a <= MathFunctions.PI * 2 + MathFunctions.PI / 64; a += MathFunctions.PI / 32 )
 			{
 				Vec3 pos = new Vec3( center.X + MathFunctions.Cos16( a ) * radius, center.Y + MathFunctions.Sin16( a ) * radius, 0 );
-				pos.Z = hc.GetHeight( pos.ToVec2() );
+				pos.Z = terrain.GetHeight( pos.ToVec2() );
 
 				if( a != 0 )
 					camera.DebugGeometry.AddLine( prevPos + new Vec3( 0, 0, .30f ), pos + new Vec3( 0, 0, .30f ) );
@@ -161,7 +161,7 @@ namespace MapEditor
 			for( int n = 0; n <= stepSize; n++ )
 			{
 				Vec3 pos = new Vec3( p1.X + dir.X * ( ( n / stepSize ) * dirLength ), p1.Y + dir.Y * ( ( n / stepSize ) * dirLength ), 0 );
-				pos.Z = hc.GetHeight( pos.ToVec2() );
+				pos.Z = terrain.GetHeight( pos.ToVec2() );
 
 				if( n != 0 )
 					camera.DebugGeometry.AddLine( prevPos + new Vec3( 0, 0, .30f ), pos + new Vec3( 0, 0, .30f ) );
@@ -207,18 +207,18 @@ namespace MapEditor
 			}
 
 			//render overflows
-			hc._DebugRenderOverflowPaintLayerTiles( camera );
+			terrain._DebugRenderOverflowPaintLayerTiles( camera );
 		}
 
 		bool GetMouseInWorld( out Vec3 result )
 		{
 			result = Vec3.Zero;
-			Camera vp = RendererWorld.Instance.DefaultCamera;
+			Camera camera = RendererWorld.Instance.DefaultCamera;
 			Vec2 mousePosition = EngineApp.Instance.MousePosition;
 			if( new Rect( 0, 0, 1, 1 ).IsContainsPoint( mousePosition ) )
 			{
-				Ray ray = vp.GetCameraToViewportRay( mousePosition );
-				if( hc.GetPositionByRay( ray, out result ) )
+				Ray ray = camera.GetCameraToViewportRay( mousePosition );
+				if( terrain.GetPositionByRay( ray, out result ) )
 					return true;
 			}
 			return false;
@@ -236,9 +236,9 @@ namespace MapEditor
 						CorrectCurrentLayerIndex();
 						if( currentLayerIndex > 0 )
 						{
-							Vec2i maskIndex = hc.GetMaskIndexByPosition( mouseDownPosition.ToVec2() );
-							hc.ClampMaskIndex( ref maskIndex );
-							var layer = hc.Layers[ currentLayerIndex ];
+							Vec2i maskIndex = terrain.GetMaskIndexByPosition( mouseDownPosition.ToVec2() );
+							terrain.ClampMaskIndex( ref maskIndex );
+							var layer = terrain.Layers[ currentLayerIndex ];
 							paintLayerFlattenMaskValue = layer.GetMaskValue( maskIndex );
 						}
 					}
@@ -280,13 +280,13 @@ namespace MapEditor
 
 		Vec2i ClampCellIndex( Vec2i v )
 		{
-			hc.ClampCellIndex( ref v );
+			terrain.ClampCellIndex( ref v );
 			return v;
 		}
 
 		Vec2i ClampMaskIndex( Vec2i v )
 		{
-			hc.ClampMaskIndex( ref v );
+			terrain.ClampMaskIndex( ref v );
 			return v;
 		}
 
@@ -317,21 +317,21 @@ namespace MapEditor
 			//calculate rectangle in a heightmap raster
 			Vec2 smallMinLocal = pos.ToVec2() - new Vec2( toolOuterRadius, toolOuterRadius );
 			Vec2 smallMaxLocal = pos.ToVec2() + new Vec2( toolOuterRadius, toolOuterRadius );
-			Vec2i smallMin = hc.GetCellIndexByPosition( smallMinLocal );
-			Vec2i smallMax = hc.GetCellIndexByPosition( smallMaxLocal ) + new Vec2i( 1, 1 );
+			Vec2i smallMin = terrain.GetCellIndexByPosition( smallMinLocal );
+			Vec2i smallMax = terrain.GetCellIndexByPosition( smallMaxLocal ) + new Vec2i( 1, 1 );
 
-			float toolHeight = ( mouseDownPosition.Z - hc.Position.Z ) / hc.VerticalSize;
+			float toolHeight = ( mouseDownPosition.Z - terrain.Position.Z ) / terrain.VerticalSize;
 
-			hc.ClampCellIndex( ref smallMin );
-			hc.ClampCellIndex( ref smallMax );
+			terrain.ClampCellIndex( ref smallMin );
+			terrain.ClampCellIndex( ref smallMax );
 
 			for( int y = smallMin.Y; y <= smallMax.Y; y++ )
 			{
 				for( int x = smallMin.X; x <= smallMax.X; x++ )
 				{
 					//check for outer radius
-					float oldHeight = hc.GetHeightCoefficient( new Vec2i( x, y ) );
-					Vec2 itemPos = hc.GetPositionXY( new Vec2i( x, y ) );
+					float oldHeight = terrain.GetHeightCoefficient( new Vec2i( x, y ) );
+					Vec2 itemPos = terrain.GetPositionXY( new Vec2i( x, y ) );
 					float newHeight = oldHeight;
 
 					//find multiplier
@@ -362,10 +362,10 @@ namespace MapEditor
 					case ToolTypes.Geometry_Smooth:
 						{
 							float smoothValue = 0;
-							smoothValue += hc.GetHeightCoefficient( ClampCellIndex( new Vec2i( x - 1, y ) ) );
-							smoothValue += hc.GetHeightCoefficient( ClampCellIndex( new Vec2i( x + 1, y ) ) );
-							smoothValue += hc.GetHeightCoefficient( ClampCellIndex( new Vec2i( x, y - 1 ) ) );
-							smoothValue += hc.GetHeightCoefficient( ClampCellIndex( new Vec2i( x, y + 1 ) ) );
+							smoothValue += terrain.GetHeightCoefficient( ClampCellIndex( new Vec2i( x - 1, y ) ) );
+							smoothValue += terrain.GetHeightCoefficient( ClampCellIndex( new Vec2i( x + 1, y ) ) );
+							smoothValue += terrain.GetHeightCoefficient( ClampCellIndex( new Vec2i( x, y - 1 ) ) );
+							smoothValue += terrain.GetHeightCoefficient( ClampCellIndex( new Vec2i( x, y + 1 ) ) );
 							smoothValue /= 4;
 							if( oldHeight > smoothValue )
 							{
@@ -423,17 +423,17 @@ namespace MapEditor
 					{
 						//save undo
 						if( heightDeltaItem == null )
-							heightDeltaItem = new HeightmapUndoAction( hc );
+							heightDeltaItem = new HeightmapUndoAction( terrain );
 						heightDeltaItem.Add( new Vec2i( x, y ), oldHeight );
 
-						hc.SetHeightCoefficient( new Vec2i( x, y ), newHeight );
+						terrain.SetHeightCoefficient( new Vec2i( x, y ), newHeight );
 					}
 				}
 			}
 
 			//update heightmap geometry
 			Recti rectangle = new Recti( smallMin, smallMax );
-			hc.UpdateVerticesGeometryBuffers( rectangle, true, false );
+			terrain.UpdateVerticesGeometryBuffers( rectangle, true, false );
 			modifyMaskGeometryRectangle.Add( rectangle );
 			paintLayersRectangle.Add( rectangle );
 
@@ -445,7 +445,7 @@ namespace MapEditor
 			CorrectCurrentLayerIndex();
 			if( currentLayerIndex <= 0 )
 				return;
-			var layer = hc.Layers[ currentLayerIndex ];
+			var layer = terrain.Layers[ currentLayerIndex ];
 
 			if( !GetMouseInWorld( out Vec3 pos ) )
 				return;
@@ -454,11 +454,11 @@ namespace MapEditor
 
 			Vec2 smallMinLocal = pos.ToVec2() - new Vec2( toolOuterRadius, toolOuterRadius );
 			Vec2 smallMaxLocal = pos.ToVec2() + new Vec2( toolOuterRadius, toolOuterRadius );
-			Vec2i smallMin = hc.GetMaskIndexByPosition( smallMinLocal );
-			Vec2i smallMax = hc.GetMaskIndexByPosition( smallMaxLocal ) + new Vec2i( 1, 1 );
+			Vec2i smallMin = terrain.GetMaskIndexByPosition( smallMinLocal );
+			Vec2i smallMax = terrain.GetMaskIndexByPosition( smallMaxLocal ) + new Vec2i( 1, 1 );
 
-			hc.ClampMaskIndex( ref smallMin );
-			hc.ClampMaskIndex( ref smallMax );
+			terrain.ClampMaskIndex( ref smallMin );
+			terrain.ClampMaskIndex( ref smallMax );
 
 			for( int y = smallMin.Y; y <= smallMax.Y; y++ )
 			{
@@ -466,7 +466,7 @@ namespace MapEditor
 				{
 					//check for outer radius
 					float oldValue = layer.GetMaskValue( new Vec2i( x, y ) );
-					Vec2 itemPos = hc.GetPositionXYByMaskIndex( new Vec2i( x, y ) );
+					Vec2 itemPos = terrain.GetPositionXYByMaskIndex( new Vec2i( x, y ) );
 					float newValue = oldValue;
 
 					//find multiplier
@@ -562,7 +562,7 @@ namespace MapEditor
 						{
 							if( maskDeltaItem != null )
 								UndoSystem.Instance.CommitAction( maskDeltaItem );
-							maskDeltaItem = new PaintEdit( hc, layer );
+							maskDeltaItem = new PaintEdit( terrain, layer );
 						}
 						maskDeltaItem.Add( new Vec2i( x, y ), oldValue );
 
@@ -573,22 +573,22 @@ namespace MapEditor
 
 			//paint layers
 			{
-				hc.UpdatePaintLayers( new Recti( smallMin, smallMax ) );
+				terrain.UpdatePaintLayers( new Recti( smallMin, smallMax ) );
 				MapEditorInterface.Instance.SetMapModified();
 			}
 		}
 
 		public void CorrectCurrentLayerIndex()
 		{
-			if( currentLayerIndex >= hc.Layers.Count )
-				currentLayerIndex = hc.Layers.Count - 1;
+			if( currentLayerIndex >= terrain.Layers.Count )
+				currentLayerIndex = terrain.Layers.Count - 1;
 		}
 
 		void OnMouseOperationCompleted()
 		{
 			if( !modifyMaskGeometryRectangle.IsCleared() )
 			{
-				hc.UpdateVerticesGeometryBuffers( modifyMaskGeometryRectangle, false, true );
+				terrain.UpdateVerticesGeometryBuffers( modifyMaskGeometryRectangle, false, true );
 				modifyMaskGeometryRectangle = Recti.Cleared;
 			}
 
@@ -609,7 +609,7 @@ namespace MapEditor
 		{
 			base.OnRenderUI( renderer );
 
-			if( hc._IsExistsOverflowPaintLayerTiles() )
+			if( terrain._IsExistsOverflowPaintLayerTiles() )
 			{
 				renderer.AddText( "string_2",
 					renderer.CorrectAspectRatio( new Vec2( .02f, .3f ) ), HorizontalAlign.Left, VerticalAlign.Top, new ColorValue( 1, 0, 0 ) );
